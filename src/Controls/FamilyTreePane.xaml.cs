@@ -1,0 +1,25 @@
+using LorneTro.Data;
+using LorneTro.Models.Views;
+using LorneTro.Controllers;
+using LorneTro.Models;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+using Media = System.Windows.Media;
+using LorneTro.Data.ViewModels;
+using LorneTro.Data.Services;
+
+namespace LorneTro.Controls {
+    /// <summary>
+    /// FamilyTreePane.xaml 的交互逻辑
+    /// </summary>
+    public partial class FamilyTreePane : UserControl {
+        /// <summary>
+        /// Pane hosting familyTreeView, the family member tree declared in the XAML.
+        /// </summary>
+        public FamilyTreePane() {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using LorneTro.Models;
+using System.Windows;
+using System.Windows.Controls;
+using LorneTro.Data.ViewModels;
+using LorneTro.Data.Services;
+
+namespace LorneTro.Controls
+{
+	/// <summary>
+	/// Interaction logic for SpouseEditControl.xaml
+	/// </summary>
+	public partial class SpouseEditControl : UserControl
+	{
+		/// <summary>
+		/// Spouse editing panel; genderComboBox is declared in the XAML.
+		/// </summary>
+		public SpouseEditControl()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace LorneTro
+{
+    public interface IServiceLocator
+    {
+        TService Locate<TService>();
+    }
+}

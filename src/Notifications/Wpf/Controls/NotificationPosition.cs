@@ -1,0 +1,10 @@
+namespace Notifications.Wpf.Controls
+{
+    public enum NotificationPosition
+    {
+        TopLeft,
+        TopRight,
+        BottomLeft,
+        BottomRight
+    }
+}

@@ -1,0 +1,10 @@
+namespace LorneTro.Typographics
+{
+    public enum ContentAnchor
+    {
+        Left,
+        Top,
+        Right,
+        Bottom
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using LorneTro.Rendering;
+
+namespace LorneTro.Typographics.Controls
+{
+    /// <summary>
+    /// AnnotationControl.xaml 的交互逻辑
+    /// </summary>
+    public partial class AnnotationControl : UserControl
+    {
+        /// <summary>
+        /// Loads the XAML layout, which declares no child elements, so the panel renders empty.
+        /// </summary>
+        public AnnotationControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace LorneTro.Typographics.Controls
+{
+    /// <summary>
+    /// BoxControl.xaml 的交互逻辑
+    /// </summary>
+    public partial class BoxControl : UserControl
+    {
+        /// <summary>
+        /// Loads the XAML layout; it declares no child elements, so nothing is shown.
+        /// </summary>
+        public BoxControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using LorneTro.Controls.Helpers;
+
+namespace LorneTro.Typographics.Controls
+{
+    /// <summary>
+    /// WatermarkSystemControl.xaml 的交互逻辑
+    /// </summary>
+    public partial class WatermarkSystemControl : UserControl
+    {
+        /// <summary>
+        /// Code-behind for the XAML control, holding only component setup.
+        /// </summary>
+        public WatermarkSystemControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace LorneTro.Typographics
+{
+    public interface IUnitConverter
+    {
+        double ConvertFromMillimeter(double value);
+        double ConvertFromPoint(double value);
+    }
+}

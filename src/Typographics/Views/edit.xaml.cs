@@ -1,0 +1,34 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using LorneTro.Aigle.Serializations;
+using LorneTro.Aigle.Views;
+using LorneTro.Data;
+using LorneTro.Drawings;
+using LorneTro.Drawings.Layouts;
+using LorneTro.Mementos;
+using LorneTro.Typographics.Artifects;
+using LorneTro.Typographics.Controls;
+using LorneTro.Typographics.Elements;
+using LorneTro.Typographics.Serialization;
+using LorneTro.Typographics.ViewModels;
+using LorneTro.Typographics.Views;
+
+namespace LorneTro.Typographics.Views
+{
+    /// <summary>
+    /// Edit.xaml 的交互逻辑
+    /// </summary>
+    public partial class Edit : Page
+    {
+        /// <summary>
+        /// InitializeComponent loads edit.xaml. It must run first, before anything the markup sets
+        /// is read or changed.
+        /// </summary>
+        public Edit()
+        {
+            InitializeComponent();
+            var typeface = FontFamily;
+        }
+    }
+}
