@@ -1,5 +1,4 @@
 using LorneTro.Data;
-using LorneTro.Models.Views;
 using LorneTro.Controllers;
 using LorneTro.Models;
 using System.Windows;
@@ -7,8 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Media = System.Windows.Media;
-using LorneTro.Data.ViewModels;
-using LorneTro.Data.Services;
 
 namespace LorneTro.Controls {
     /// <summary>

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using LorneTro.Data;
 using System.Windows.Interactivity;
 using LorneTro.Controllers;
-using LorneTro.Data.ViewModels;
 
 namespace LorneTro.Controls
 {

@@ -4,8 +4,6 @@ using System.Windows.Media.Animation;
 using LorneTro.Controllers;
 using LorneTro.Models;
 using System.Windows.Controls.Primitives;
-using LorneTro.Data.ViewModels;
-using LorneTro.Data.Services;
 
 
 namespace LorneTro.Controls

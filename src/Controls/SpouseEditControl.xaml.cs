@@ -1,8 +1,6 @@
 using LorneTro.Models;
 using System.Windows;
 using System.Windows.Controls;
-using LorneTro.Data.ViewModels;
-using LorneTro.Data.Services;
 
 namespace LorneTro.Controls
 {

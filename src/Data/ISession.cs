@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LorneTro.Data.Repositories;
 using LorneTro.Models;
 using LorneTro.Utils;
 

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using LorneTro.Commands;
-using LorneTro.Consts;
 using LorneTro.Controllers;
 using LorneTro.Controls;
 using LorneTro.Data;

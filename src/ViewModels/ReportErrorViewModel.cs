@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using LorneTro.Commands;
-using LorneTro.Consts;
 using LorneTro.Controllers;
 using LorneTro.Controls;
 using LorneTro.Data;

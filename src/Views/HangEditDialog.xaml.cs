@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Xps.Packaging;
 using LorneTro.Models;
-using LorneTro.Repository;
 using LorneTro.ViewModels;
 
 namespace LorneTro.Views

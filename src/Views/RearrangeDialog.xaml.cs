@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using LorneTro.Models;
-using LorneTro.Repository;
 
 namespace LorneTro.Views
 {

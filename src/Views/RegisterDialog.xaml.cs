@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using LorneTro.ViewModels;
 using LorneTro.Models;
-using LorneTro.Repository;
 
 namespace LorneTro.Views
 {

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Threading;
 using LorneTro.Utils;
 using LorneTro.Models;
-using LorneTro.Repository;
 
 namespace LorneTro.Views
 {

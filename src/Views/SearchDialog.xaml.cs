@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using LorneTro.Utils;
 using LorneTro.Views;
 using LorneTro.Models;
-using LorneTro.Repository;
 
 namespace LorneTro.Views
 {

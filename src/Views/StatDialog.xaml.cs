@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using LorneTro.Repository;
 using LorneTro.Models;
 
 using System.Windows.Documents.Serialization;

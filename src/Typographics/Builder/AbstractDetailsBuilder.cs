@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
-using LorneTro.Typographics.Builder.Events;
 using LorneTro.Typographics.Builder.Internal;
 using LorneTro.Typographics.Elements;
 using LorneTro.Typographics.Models;

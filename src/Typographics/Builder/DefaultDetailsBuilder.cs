@@ -2,19 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using LorneTro.Caching;
 using LorneTro.Models;
 using LorneTro.Typographics.Builder.Internal;
 using LorneTro.Typographics.Elements;
-using LorneTro.Typographics.Graphics;
 using LorneTro.Typographics.Models;
 using LorneTro.Typographics.Utils;
-using DataStyle = LorneTro.Models.Style;
 using Size = System.Windows.Size;
 using System.Windows.Media;
 using LorneTro.Utils;
-using Xceed.Wpf.Toolkit.Core.Input;
-using LorneTro.Typographics.Elements.Styles;
 
 namespace LorneTro.Typographics.Builder {
 	class DefaultDetailsBuilder : AbstractDetailsBuilder {

@@ -5,7 +5,6 @@ using System.Windows;
 using LorneTro.Models;
 using LorneTro.Typographics.Builder.Internal;
 using LorneTro.Typographics.Elements;
-using LorneTro.Typographics.Exceptions;
 using LorneTro.Typographics.Models;
 using LorneTro.Typographics.Utils;
 using LorneTro.Utils;

@@ -5,7 +5,6 @@ using System.Windows;
 using LorneTro.Models;
 using LorneTro.Typographics.Elements;
 using LorneTro.Typographics.Models;
-using LorneTro.Typographics.Strategies;
 using LorneTro.Typographics.Utils;
 using LorneTro.Utils;
 using Point = System.Windows.Point;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using LorneTro.Models;
 using LorneTro.Typographics.Elements;
-using LorneTro.Typographics.Extensions;
 using LorneTro.Typographics.Models;
 using LorneTro.Typographics.Utils;
 

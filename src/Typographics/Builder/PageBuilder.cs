@@ -5,7 +5,6 @@ using System.Windows;
 using LorneTro.Typographics.Elements;
 using LorneTro.Typographics.Models;
 using LorneTro.Typographics.Builder.Internal;
-using LorneTro.Typographics.Interfaces;
 
 namespace LorneTro.Typographics.Builder
 {

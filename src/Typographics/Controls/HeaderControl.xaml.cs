@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using LorneTro.Rendering;
-using LorneTro.Writings;
 
 namespace LorneTro.Typographics.Controls
 {

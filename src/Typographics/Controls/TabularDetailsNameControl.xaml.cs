@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using LorneTro.Controls.Helpers;
 
 namespace LorneTro.Typographics.Controls
 {

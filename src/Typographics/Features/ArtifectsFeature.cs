@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using LorneTro.Typographics.Controls;
 using LorneTro.Typographics.Elements;
-using LorneTro.Typographics.Layouts;
 using LorneTro.Typographics.OneFamily;
 
 namespace LorneTro.Typographics.Features

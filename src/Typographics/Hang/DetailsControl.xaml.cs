@@ -1,4 +1,3 @@
-using LorneTro.Collections;
 using LorneTro.Models;
 using LorneTro.Properties;
 using LorneTro.Typographics.Elements;

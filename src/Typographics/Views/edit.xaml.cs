@@ -1,16 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using LorneTro.Aigle.Serializations;
-using LorneTro.Aigle.Views;
 using LorneTro.Data;
-using LorneTro.Drawings;
-using LorneTro.Drawings.Layouts;
-using LorneTro.Mementos;
-using LorneTro.Typographics.Artifects;
 using LorneTro.Typographics.Controls;
 using LorneTro.Typographics.Elements;
-using LorneTro.Typographics.Serialization;
 using LorneTro.Typographics.ViewModels;
 using LorneTro.Typographics.Views;
 

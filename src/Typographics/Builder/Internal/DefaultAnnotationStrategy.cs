@@ -5,7 +5,6 @@ using LorneTro.Models;
 using LorneTro.Typographics.Models;
 using System.Linq;
 using System.Windows;
-using LorneTro.Typographics.Internal;
 
 namespace LorneTro.Typographics.Builder.Internal
 {

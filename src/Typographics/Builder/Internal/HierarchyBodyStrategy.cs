@@ -6,7 +6,6 @@ using LorneTro.Typographics.Utils;
 using LorneTro.Typographics.Elements;
 using System.Windows.Media.Imaging;
 using System.Linq;
-using LorneTro.Typographics.Internal;
 using System.Collections.Generic;
 using LorneTro.Typographics.Models;
 

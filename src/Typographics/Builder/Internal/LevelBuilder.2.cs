@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Windows;
 using LorneTro.Models;
 using LorneTro.Typographics.Elements;
-using LorneTro.Typographics.Generators;
 using LorneTro.Typographics.Models;
 using LorneTro.Utils;
 

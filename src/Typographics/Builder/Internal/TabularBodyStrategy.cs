@@ -5,7 +5,6 @@ using System.Windows;
 using LorneTro.Typographics.Models;
 using LorneTro.Typographics.Elements;
 using LorneTro.Typographics.Builder.Internal;
-using LorneTro.Typographics.Interface;
 using LorneTro.Models;
 
 namespace LorneTro.Typographics.Builder.Internal
