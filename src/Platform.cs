@@ -68,7 +68,7 @@ namespace LorneTro
 
         public static void LaunchUrl(string url)
         {
-            System.Diagnostics.Process.Start(url);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
         }
 
 

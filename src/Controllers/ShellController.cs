@@ -1004,7 +1004,7 @@ namespace LorneTro.Controllers
         {
             Task.Factory.StartNew(() =>
             {
-                Process.Start(WebSiteUrl);
+                Platform.LaunchUrl(WebSiteUrl);
             });
         }
 
