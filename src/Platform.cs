@@ -46,6 +46,7 @@ namespace LorneTro
         }
 
         public const string ProductName = "云码宗谱管理系统";
+        public const string WebSiteTitle = "云码宗谱管理系统";
         public const string ProductVersion = "5.3.167.0";
         public const string Build = "v20241018-1402";
 

@@ -8,7 +8,7 @@ namespace LorneTro.Api
 {
     public class AdvertisementProvider
     {
-        private const string BaseURI = "http://www.familytree.example";
+        private static string BaseURI => LorneTro.Services.AppService.BaseURI;
 
         private const string GetAdvertisementsURI = "/adList";
 

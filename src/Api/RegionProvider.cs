@@ -11,7 +11,7 @@ namespace LorneTro.Api
     /// </summary>
     public class RegionProvider
     {
-        private const string BaseURI = "http://www.familytree.example";
+        private static string BaseURI => LorneTro.Services.AppService.BaseURI;
 
         /// <summary>
         /// 省列表URI模式

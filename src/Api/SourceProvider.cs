@@ -11,7 +11,7 @@ namespace LorneTro.Api
     /// </summary>
     public class SourceProvider
     {
-        private const string BaseURI = "http://www.familytree.example";
+        private static string BaseURI => LorneTro.Services.AppService.BaseURI;
 
         /// <summary>
         /// 获取列表URI模式

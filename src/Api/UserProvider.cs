@@ -9,7 +9,7 @@ namespace LorneTro.Api
 {
     public class UserProvider
     {
-        private const string BaseURI = "http://www.familytree.example";
+        private static string BaseURI => LorneTro.Services.AppService.BaseURI;
 
         private const string RegisterURI = "/register";
 

@@ -737,8 +737,6 @@ namespace LorneTro.Controllers
             if (!(memberNode.DataContext is MemberIndex))
                 return;
 
-            workspace.SetFocusView(false);
-
             workspace.Load(memberNode);
         }
 
@@ -981,7 +979,7 @@ namespace LorneTro.Controllers
             var dialog = new OptionsDialog();
             dialog.FontFamily = Platform.GetFontFamily(dialog.FontFamily);
 
-            var viewModel = Platform.LoadOptions();
+            var viewModel = Platform.LoadOptions() ?? new OptionsViewModel(this, null);
             viewModel.SetController(this);
             viewModel.Init(dialog);
 

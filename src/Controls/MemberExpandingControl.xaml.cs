@@ -33,16 +33,49 @@ namespace LorneTro.Controls
 		{
 			this.SetBinding(HeaderProperty, "Control");
 			Expanded += new RoutedEventHandler(HandleExpanded);
+			ContextMenuOpening += new ContextMenuEventHandler(HandleContextMenuOpening);
 			this.index = index;
 			this.DataContext = index;
 		}
 
+		/// <summary>
+		/// Loads the children through the given session if they are not loaded yet.
+		/// </summary>
 		internal void EnsureChildrenLoaded(ISession session)
 		{
+			if (this.Items.OfType<LoadingNode>().Count() > 0)
+			{
+				LoadChildren(session.GetChildrenIndexes(index.Id));
+			}
 		}
 
+		/// <summary>
+		/// Loads the children on a worker thread if they are not loaded yet, then calls back on the
+		/// window thread.
+		/// </summary>
 		internal void EnsureChildrenLoadedAsync(Action callback)
 		{
+			if (this.Items.OfType<LoadingNode>().Count() == 0)
+			{
+				callback();
+				return;
+			}
+			ShellController controller = ShellController.Instance;
+			GenealogyDb db = controller.GenealogyDb;
+			int id = index.Id;
+			controller.BeginAction(monitor =>
+			{
+				IList<MemberIndex> indexes;
+				using (ISession session = db.OpenSession())
+				{
+					indexes = session.GetChildrenIndexes(id);
+				}
+				controller.Invoke(() =>
+				{
+					LoadChildren(indexes);
+					callback();
+				});
+			}, "加载 " + index.PuMing);
 		}
 
 		void HandleContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -51,10 +84,26 @@ namespace LorneTro.Controls
 			{
 				this.ContextMenu = new ContextMenu();
 				this.ContextMenu.Items.Add("子女与配偶关联");
+				this.ContextMenu.AddHandler(MenuItem.ClickEvent, new RoutedEventHandler(HandleParentshipClick));
 			}
 			;
 			this.ContextMenu.IsOpen = true;
 			e.Handled = true;
+		}
+
+		/// <summary>
+		/// Opens the dialog that sets, for each child of this member, which spouse is the mother.
+		/// </summary>
+		void HandleParentshipClick(object sender, RoutedEventArgs e)
+		{
+			ShellController controller = ShellController.Instance;
+			Views.ParentshipDialog dialog = new Views.ParentshipDialog();
+			ViewModels.ParentshipViewModel viewModel = new ViewModels.ParentshipViewModel(controller, dialog);
+			viewModel.MemberNode = this;
+			dialog.DataContext = viewModel;
+			dialog.Owner = controller.Window;
+			dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+			dialog.ShowDialog();
 		}
 
 		/// <summary>
@@ -97,21 +146,7 @@ namespace LorneTro.Controls
 					IList<MemberIndex> indexes = session.GetChildrenIndexes(index.Id);
 					// Clearing happens only after the query succeeds, so a failed load keeps the
 					// placeholder and the next expand retries.
-					this.Items.Clear();
-					foreach (MemberIndex childIndex in indexes)
-					{
-						childIndex.NamingStrategy = index.NamingStrategy;
-						MemberNode childNode = new MemberNode(childIndex);
-						this.Items.Add(childNode);
-						// A placeholder is added only when the member has children, so leaves show
-						// no expander.
-						if (childIndex.HasChildren)
-						{
-							childNode.Items.Add(new LoadingNode());
-						}
-						;
-					}
-					;
+					LoadChildren(indexes);
 				}
 				finally
 				{
@@ -122,6 +157,29 @@ namespace LorneTro.Controls
 				}
 
 				
+			}
+			;
+		}
+
+		/// <summary>
+		/// Replaces the items with one node for each child; the children take this member's
+		/// naming strategy.
+		/// </summary>
+		void LoadChildren(IList<MemberIndex> indexes)
+		{
+			this.Items.Clear();
+			foreach (MemberIndex childIndex in indexes)
+			{
+				childIndex.NamingStrategy = index.NamingStrategy;
+				MemberNode childNode = new MemberNode(childIndex);
+				this.Items.Add(childNode);
+				// A placeholder is added only when the member has children, so leaves show
+				// no expander.
+				if (childIndex.HasChildren)
+				{
+					childNode.Items.Add(new LoadingNode());
+				}
+				;
 			}
 			;
 		}

@@ -32,8 +32,8 @@ namespace LorneTro.Controls
 
         void HandleSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            // If the source is not a TreeViewItem, this becomes null and both commands do nothing.
-            selectedItem = e.OriginalSource as TreeViewItem;
+            // If the new value is not a TreeViewItem, this becomes null and both commands do nothing.
+            selectedItem = e.NewValue as TreeViewItem;
         }
 
         

@@ -265,9 +265,11 @@ namespace LorneTro.Data
         {
             var map = new Dictionary<int, string>();
             var members = this.context.Members;
+            // Enumerable.Contains is named because C# 14 binds ids.Contains to a span overload
+            // that EF cannot translate.
             // Ids with no matching member are left out of the map; a duplicate id in the input is
             // harmless, because each row is returned once.
-            members.Where(x => ids.Contains(x.Id)).Select(x => new
+            members.Where(x => Enumerable.Contains(ids, x.Id)).Select(x => new
             {
                 Id = x.Id,
                 PuMing = x.PuMing
@@ -312,7 +314,7 @@ namespace LorneTro.Data
             var ids = childToMothers.Keys.ToArray();
             // Ids in the map with no matching member are skipped without error; a null value
             // clears MotherId.
-            var members = this.context.Members.Where(x => ids.Contains(x.Id)).ToArray();
+            var members = this.context.Members.Where(x => Enumerable.Contains(ids, x.Id)).ToArray();
             int? motherId = null;
             foreach (var member in members)
             {

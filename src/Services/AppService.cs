@@ -18,7 +18,7 @@ namespace LorneTro.Services
     /// </summary>
     public class AppService
     {
-        const string BaseURI = "http://www.familytree.example";
+        internal static string BaseURI => Environment.GetEnvironmentVariable("LORNETRO_SERVER_URL") ?? "http://www.familytree.example";
         const string RegisterURI = "/register";
         const string LoginURI = "/userLogin";
 
@@ -202,7 +202,7 @@ namespace LorneTro.Services
             args.Add("num", amount.ToString("f2"));
             args.Add("order_status", "0");
             args.Add("commit", "输出PDF/XPS");
-            var url = "http://www.familytree.example/demo/ali/qr"; 
+            var url = BaseURI + "/demo/ali/qr"; 
             var result = http.Post<QrcodeResult>(url, args);
             if (!string.IsNullOrEmpty(result.img))
             {
@@ -223,7 +223,7 @@ namespace LorneTro.Services
         public bool QueryAlipayOrder(string code)
         {
             if (code == null) throw new ArgumentNullException("code");
-            var url = "http://www.familytree.example/demo/ali/order";
+            var url = BaseURI + "/demo/ali/order";
             Dictionary<string, string> args = new Dictionary<string, string>();
             args.Add("order", code);
             args.Add("type", "9");
@@ -239,7 +239,7 @@ namespace LorneTro.Services
         public bool QueryWechatOrder(string code)
         {
             if (code == null) throw new ArgumentNullException("code");
-            var url = "http://www.familytree.example/demo/wx/order";
+            var url = BaseURI + "/demo/wx/order";
             Dictionary<string, string> args = new Dictionary<string, string>();
             args.Add("order", code);
             args.Add("type", "9");
@@ -267,7 +267,7 @@ namespace LorneTro.Services
             args.Add("num", amount.ToString("f2"));
             args.Add("order_status", "0");
             args.Add("commit", "输出PDF/XPS");
-            var url = "http://www.familytree.example/demo/wx/qr"; 
+            var url = BaseURI + "/demo/wx/qr"; 
             var result = this.http.Post<QrcodeResult>(url, args);
             if (!string.IsNullOrEmpty(result.img))
             {
@@ -290,7 +290,7 @@ namespace LorneTro.Services
             args.Add("type", "9");
             args.Add("user_id", Platform.User?.UserId.ToString());
             args.Add("num", amount.ToString("f2"));
-            var url = "http://www.familytree.example/www/user/yve";
+            var url = BaseURI + "/www/user/yve";
             var result = this.http.Post<StatusResult>(url, args);
             if (result.Code != 200)
             {

@@ -142,7 +142,7 @@ namespace LorneTro.Utils
         public RecentItem(FileInfo file)
         {
             this.file = file;
-            this.name = Path.GetFileNameWithoutExtension(file.Name);
+            this.name = System.IO.Path.GetFileNameWithoutExtension(file.Name);
         }
 
         public virtual string Path { get { return this.file.FullName; } }

@@ -115,6 +115,7 @@ namespace LorneTro.Utils
                 dragItemInfo.Level = member.Level;
                 dragItemInfo.Ordinal = member.Ordinal;
                 dragItemInfo.ParentId = member.ParentId;
+                dragItemInfo.Invalidate();
             }
         }
 

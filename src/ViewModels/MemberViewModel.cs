@@ -200,7 +200,7 @@ public class MemberViewModel : PersonViewModel
             }
             // The list holds the parent's spouses. A female parent's spouse is therefore the
             // father, and a missing gender also counts as non-female.
-            MotherLabel = (member.Parent.Gender != Gender.Female) ? "母亲:" : "父亲:";
+            MotherLabel = (member.Parent.Gender != Models.Gender.Female) ? "母亲:" : "父亲:";
         }
         else {
             MotherLabel = "母亲:";
@@ -218,7 +218,7 @@ public class MemberViewModel : PersonViewModel
     public MemberViewModel(IEnumerable<DictionaryItem<int>> relationships, Func<int, string> relationshipResolver) {
         Relationships = relationships;
         this.relationshipResolver = relationshipResolver;
-        Control = new MemberTabPanel2 { DataContext = this };
+        Control = new MemberTabPanel { DataContext = this };
     }
 
     /// <summary>
@@ -269,7 +269,7 @@ public class MemberViewModel : PersonViewModel
     /// state.
     /// </summary>
     internal override void RaiseOldVersionChanged(bool isOldVersion) {
-        Control = new MemberTabPanel2 { DataContext = this };
+        Control = new MemberTabPanel { DataContext = this };
     }
     private void HandleOptionPropertyChanged(object sender, PropertyChangedEventArgs e)
     {
@@ -430,8 +430,8 @@ public class MemberViewModel : PersonViewModel
         var list = Enumerable.OrderBy (Enumerable.Where (member.Children, x => !x.MotherId.HasValue), x => x.Ordinal).ToList ();
         // Sons include children whose gender is unset. Groups are sorted by relationship key, so
         // key 0 (born children) comes first.
-        var array = Enumerable.OrderBy (Enumerable.GroupBy (Enumerable.Where (list, x => x.Gender == Gender.Male || !x.Gender.HasValue), x => x.Relationship), x => x.Key).ToArray ();
-        var array2 = Enumerable.OrderBy (Enumerable.GroupBy (Enumerable.Where (list, x => x.Gender == Gender.Female), x => x.Relationship), x => x.Key).ToArray ();
+        var array = Enumerable.OrderBy (Enumerable.GroupBy (Enumerable.Where (list, x => x.Gender == Models.Gender.Male || !x.Gender.HasValue), x => x.Relationship), x => x.Key).ToArray ();
+        var array2 = Enumerable.OrderBy (Enumerable.GroupBy (Enumerable.Where (list, x => x.Gender == Models.Gender.Female), x => x.Relationship), x => x.Key).ToArray ();
         if (array.Length != 0) {
             var array3 = array;
             for (var i = 0; i < array3.Length; i++) {

@@ -21,7 +21,7 @@ namespace LorneTro.ViewModels
         /// The isOldVersion flag is ignored; the same editor control is rebuilt either way.
         /// </summary>
         internal override void RaiseOldVersionChanged(bool isOldVersion) =>
-            this.Control = new SpouseEditControl2 { DataContext = this };
+            this.Control = new SpouseEditControl { DataContext = this };
 
         public SpouseViewModel(Spouse spouse, IEnumerable<DictionaryItem<int>> spouseships, Func<int, string> relationshipNameResolver)
         {
@@ -30,7 +30,7 @@ namespace LorneTro.ViewModels
             this.Spouseships = spouseships;
             this.relationshipNameResolver = relationshipNameResolver;
             Id = spouse.Id;
-            Control = new SpouseEditControl2 { DataContext = this };
+            Control = new SpouseEditControl { DataContext = this };
         }
 
         internal bool Save(ISession session, bool formatDescriptionDate, out string message)
@@ -152,7 +152,7 @@ namespace LorneTro.ViewModels
                 // Ordinal inside each group, and groups are ordered by relationship key with 0
                 // first.
                 foreach (var group in spouse.Children
-                    .Where(x => x.Gender == Gender.Male || x.Gender == null)
+                    .Where(x => x.Gender == Models.Gender.Male || x.Gender == null)
                     .OrderBy(x => x.Ordinal)
                     .GroupBy(x => x.Relationship)
                     .OrderBy(x => x.Key).ToArray())
@@ -183,7 +183,7 @@ namespace LorneTro.ViewModels
                 }
 
                 foreach (var group in spouse.Children
-                    .Where(x => x.Gender == Gender.Female)
+                    .Where(x => x.Gender == Models.Gender.Female)
                     .OrderBy(x => x.Ordinal)
                     .GroupBy(x => x.Relationship)
                     .OrderBy(x => x.Key).ToArray())

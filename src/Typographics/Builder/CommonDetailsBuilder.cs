@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using LorneTro.Typographics.Utils;
+using LorneTro.Typographics.ViewModels;
 using LorneTro.Typographics.Models;
 using LorneTro.Typographics.Elements;
 using LorneTro.Typographics.Builder.Internal;
@@ -297,7 +298,7 @@ namespace LorneTro.Typographics.Builder
                 if (lineElem.IsEnabled && lineElem.Thickness > 0)
                 {
                     // cell line
-                    if (cellElem.Mode == TabularCellMode.Omitted || cellElem.Mode == TabularCellMode.Per2Row)
+                    if (cellElem.Mode == TabularCellMode.PerRow || cellElem.Mode == TabularCellMode.Per2Row)
                     {
                         // In Omitted and Per2Row modes every column in the range gets a line.
                         // Other modes draw lines only after the tagged member-ending rows.
@@ -345,7 +346,7 @@ namespace LorneTro.Typographics.Builder
 
                 if (lineElem.IsEnabled && lineElem.Thickness > 0)
                 {
-                    if (cellElem.Mode == TabularCellMode.Omitted || cellElem.Mode == TabularCellMode.Per2Row)
+                    if (cellElem.Mode == TabularCellMode.PerRow || cellElem.Mode == TabularCellMode.Per2Row)
                     {
                         this.AddRowLineRange(page, xIndex, yIndex, cellSize);
                     }
@@ -388,7 +389,7 @@ namespace LorneTro.Typographics.Builder
                 }
 
                 // On the final page the cell-line switch is not checked before drawing row lines.
-                if (cellElem.Mode == TabularCellMode.Omitted || cellElem.Mode == TabularCellMode.Per2Row)
+                if (cellElem.Mode == TabularCellMode.PerRow || cellElem.Mode == TabularCellMode.Per2Row)
                 {
                     this.AddRowLineRange(lastPage, xIndex, yIndex, cellSize);
                 }
@@ -439,7 +440,7 @@ namespace LorneTro.Typographics.Builder
 
                         if (lineElem.IsEnabled && lineElem.Thickness > 0)
                         {
-                            if (cellElem.Mode == TabularCellMode.Omitted || cellElem.Mode == TabularCellMode.Per2Row)
+                            if (cellElem.Mode == TabularCellMode.PerRow || cellElem.Mode == TabularCellMode.Per2Row)
                             {
                                 this.AddRowLineRange(page, xIndex, yIndex, cellSize);
                             }
@@ -1143,7 +1144,7 @@ namespace LorneTro.Typographics.Builder
             list.Add(puMingContent);
 
             // 世数不是数字，需要加本名。
-            var isDigit = this.Element.Level.Name.Format != LevelNameFormat.Digit;
+            var isDigit = this.Element.Level.Name.Format != LevelNameFormat.Default;
             // The spouse's own name goes into the level-name band only when that band exists, the
             // name is non-empty and the format is not Digit.
             if (this.levelNameSize > 0 && isDigit && !string.IsNullOrEmpty(spouse.Name))

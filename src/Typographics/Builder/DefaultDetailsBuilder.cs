@@ -7,6 +7,7 @@ using LorneTro.Typographics.Builder.Internal;
 using LorneTro.Typographics.Elements;
 using LorneTro.Typographics.Models;
 using LorneTro.Typographics.Utils;
+using LorneTro.Typographics.ViewModels;
 using Size = System.Windows.Size;
 using System.Windows.Media;
 using LorneTro.Utils;

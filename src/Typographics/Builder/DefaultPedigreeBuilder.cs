@@ -7,6 +7,7 @@ using LorneTro.Models;
 using LorneTro.Typographics.Elements;
 using LorneTro.Typographics.Models;
 using LorneTro.Typographics.Utils;
+using LorneTro.Typographics.ViewModels;
 using LorneTro.Utils;
 using System.Windows.Media;
 using System.Windows;

@@ -124,20 +124,20 @@ namespace LorneTro.Typographics.Builder
                 // The first group starts at StartLevel from the configured ancestors, and later
                 // groups are built from each group's tails.
                 MemberGroup calculatedGroup = MemberGroup.CreateForHang(ancestors, startGeneration, filter);
-                currentStatusLine = null;
+                LastNode = null;
                 MemberGroup memberGroup = calculatedGroup;
                 TitleElement titleElement = Element.Title;
                 ParentFirstVisitor nodeVisitor = new ParentFirstVisitor(ProcessNode);
 
-                currentPage = AppendPage(true);
-                AddTitle(currentPage);
+                StartingPage = AppendPage(true);
+                AddTitle(StartingPage);
 
                 while (memberGroup != null && memberGroup.Count > 0)
                 {
                     Context.SetStatus($"生成目({memberGroup.Start} 至 {memberGroup.End} 世)");
 
-                    currentGroup = memberGroup;
-                    currentStatusLine = null;
+                    Current = memberGroup;
+                    LastNode = null;
 
                     ReadOnlyCollection<Node> nodes = memberGroup.Nodes;
                     // Only groups after the first may start a new page; the first already has the
@@ -146,9 +146,9 @@ namespace LorneTro.Typographics.Builder
                     {
                         // A new page is started unless levels are set to follow on and the current
                         // page still has room.
-                        if (!Element.Level.IsFollowedByNext || IsEnded(currentPage))
+                        if (!Element.Level.IsFollowedByNext || IsEnded(StartingPage))
                         {
-                            currentPage = AppendPage(true);
+                            StartingPage = AppendPage(true);
                         }
                     }
                     if (titleElement.IsBranchEnabled)
@@ -161,8 +161,8 @@ namespace LorneTro.Typographics.Builder
                         {
                             var nodeList = pedigree.Nodes;
                             memberGroup.BranchTitle = pedigree.Title;
-                            BeginBranch(currentPage, memberGroup);
-                            currentStatusLine = null;
+                            BeginBranch(StartingPage, memberGroup);
+                            LastNode = null;
                             foreach (Node node in nodeList)
                             {
                                 node.Accept(nodeVisitor);
@@ -171,7 +171,7 @@ namespace LorneTro.Typographics.Builder
                     }
                     else
                     {
-                        AddLevels(currentPage, memberGroup);
+                        AddLevels(StartingPage, memberGroup);
                         foreach (Node node in nodes)
                         {
                             node.Accept(nodeVisitor);

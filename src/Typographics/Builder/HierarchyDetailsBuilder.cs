@@ -7,6 +7,7 @@ using LorneTro.Typographics.Builder.Internal;
 using LorneTro.Typographics.Elements;
 using LorneTro.Typographics.Models;
 using LorneTro.Typographics.Utils;
+using LorneTro.Typographics.ViewModels;
 using LorneTro.Utils;
 
 namespace LorneTro.Typographics.Builder {
@@ -83,10 +84,10 @@ namespace LorneTro.Typographics.Builder {
                 }
                 var all_group = MemberGroup.Create(
                     members: members,
-                    startLevel: all_start_level,
+                    start: all_start_level,
                     levels: all_levels,
                     isLandscape: IsLandscape,
-                    memberFilter: new DetailsHidenMemberFilter());
+                    filter: new DetailsHidenMemberFilter());
                 // lastNode is reset so the first node starts a new column on the first page.
                 lastNode = null;
                 var group = all_group;
@@ -419,7 +420,7 @@ namespace LorneTro.Typographics.Builder {
             }
 
             var textBounds = TextRenderer.GetBounds(text, cellBounds, font,
-                vertical: !IsLandscape,
+                isDirectionVertical: !IsLandscape,
                 lineAlignment: naAlignment, alignment: typeAlignment);
 
             // The indent is cached on first use, so a female font chosen for a later node does not

@@ -6,6 +6,7 @@ using LorneTro.Models;
 using LorneTro.Typographics.Elements;
 using LorneTro.Typographics.Models;
 using LorneTro.Typographics.Utils;
+using LorneTro.Typographics.ViewModels;
 using LorneTro.Utils;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
@@ -226,7 +227,7 @@ namespace LorneTro.Typographics.Builder
 
                 if (lineElement.IsEnabled && lineElement.Thickness > 0)
                 {
-                    if (cellElement.Mode == TabularCellMode.Normal || cellElement.Mode == TabularCellMode.Per2Row)//单代人只显示世代行
+                    if (cellElement.Mode == TabularCellMode.PerRow || cellElement.Mode == TabularCellMode.Per2Row)//单代人只显示世代行
                     {
                         this.AddRowLineRange(startPage, startIndex, endIndex, cellSize);
                     }
@@ -266,7 +267,7 @@ namespace LorneTro.Typographics.Builder
                 }
                 if (lineElement.IsEnabled && lineElement.Thickness > 0)
                 {
-                    if (cellElement.Mode == TabularCellMode.Normal || cellElement.Mode == TabularCellMode.Per2Row)//单代人只显示世代行
+                    if (cellElement.Mode == TabularCellMode.PerRow || cellElement.Mode == TabularCellMode.Per2Row)//单代人只显示世代行
                     {
                         this.AddRowLineRange(startPage, startIndex, endIndex, cellSize);
                     }
@@ -304,7 +305,7 @@ namespace LorneTro.Typographics.Builder
                 }
 
 
-                if (cellElement.Mode == TabularCellMode.Normal || cellElement.Mode == TabularCellMode.Per2Row)//单代人只显示世代行
+                if (cellElement.Mode == TabularCellMode.PerRow || cellElement.Mode == TabularCellMode.Per2Row)//单代人只显示世代行
                 {
                     this.AddRowLineRange(lastPage, startIndex, endIndex, cellSize);
                 }
@@ -345,7 +346,7 @@ namespace LorneTro.Typographics.Builder
 
                     if (lineElement.IsEnabled && lineElement.Thickness > 0)
                     {
-                        if ( cellElement.Mode == TabularCellMode.Normal || cellElement.Mode == TabularCellMode.Per2Row)//单代人只显示世代行
+                        if ( cellElement.Mode == TabularCellMode.PerRow || cellElement.Mode == TabularCellMode.Per2Row)//单代人只显示世代行
                         {
                             this.AddRowLineRange(page, startIndex, endIndex, cellSize);
                         }

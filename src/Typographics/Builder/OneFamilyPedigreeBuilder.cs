@@ -5,6 +5,7 @@ using System.Windows;
 using LorneTro.Typographics.Elements;
 using LorneTro.Typographics.Models;
 using LorneTro.Typographics.Utils;
+using LorneTro.Typographics.ViewModels;
 
 namespace LorneTro.Typographics.Builder
 {

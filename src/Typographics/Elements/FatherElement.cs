@@ -20,12 +20,12 @@ namespace LorneTro.Typographics.Elements
         /// Display names and values offered to the editing screen for picking the father's name
         /// format; the list is static, so every instance shares the same items.
         /// </summary>
-        private static readonly List<Utils.DictionaryItem<FatherFormat>> formatSource = new List<Utils.DictionaryItem<FatherFormat>>()
+        private static readonly List<LorneTro.Utils.DictionaryItem<FatherFormat>> formatSource = new List<LorneTro.Utils.DictionaryItem<FatherFormat>>()
         {
-            new Utils.DictionaryItem<FatherFormat>("谱名", FatherFormat.Default),
-            new Utils.DictionaryItem<FatherFormat>("谱名加行号", FatherFormat.PuMingWithHang),
-            new Utils.DictionaryItem<FatherFormat>("行号", FatherFormat.Hang),
-            new Utils.DictionaryItem<FatherFormat>("行号加谱名", FatherFormat.HangWithPuMing),
+            new LorneTro.Utils.DictionaryItem<FatherFormat>("谱名", FatherFormat.Default),
+            new LorneTro.Utils.DictionaryItem<FatherFormat>("谱名加行号", FatherFormat.PuMingWithHang),
+            new LorneTro.Utils.DictionaryItem<FatherFormat>("行号", FatherFormat.Hang),
+            new LorneTro.Utils.DictionaryItem<FatherFormat>("行号加谱名", FatherFormat.HangWithPuMing),
         };
 
         private FatherFormat format;
@@ -49,9 +49,9 @@ namespace LorneTro.Typographics.Elements
         /// orientation list.
         /// </summary>
         [JsonIgnore]
-        public virtual IEnumerable<Utils.DictionaryItem<TextOrientation>> TextOrientationSource
+        public virtual IEnumerable<LorneTro.Utils.DictionaryItem<TextOrientation>> TextOrientationSource
         {
-            get { return Utils.Consts.TextOrientationSource; }
+            get { return LorneTro.Utils.Consts.TextOrientationSource; }
         }
 
         #endregion
@@ -59,7 +59,7 @@ namespace LorneTro.Typographics.Elements
         #region 格式资源
 
         [JsonIgnore]
-        public virtual IEnumerable<Utils.DictionaryItem<FatherFormat>> FormatSource
+        public virtual IEnumerable<LorneTro.Utils.DictionaryItem<FatherFormat>> FormatSource
         {
             get { return formatSource; }
         }

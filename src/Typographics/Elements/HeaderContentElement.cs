@@ -20,9 +20,9 @@ namespace LorneTro.Typographics.Elements
         protected bool splitRows;
         protected bool isStretched;
 
-        public virtual IEnumerable<Utils.DictionaryItem<TextOrientation>> TextOrientationSource
+        public virtual IEnumerable<LorneTro.Utils.DictionaryItem<TextOrientation>> TextOrientationSource
         {
-            get { return Utils.Consts.TextOrientationSource; }
+            get { return LorneTro.Utils.Consts.TextOrientationSource; }
         }
 
         public HeaderContentElement()

@@ -96,7 +96,7 @@ namespace LorneTro.Typographics.Models
                 fixedPage.Children.Add(page2);
 
                 var pageContent = new PageContent();
-                pageContent.AddChild(fixedPage);
+                ((System.Windows.Markup.IAddChild)pageContent).AddChild(fixedPage);
                 doc.Pages.Add(pageContent);
             }
 

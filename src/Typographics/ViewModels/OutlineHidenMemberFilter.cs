@@ -1,4 +1,5 @@
 using LorneTro.Models;
+using LorneTro.Typographics.Utils;
 
 namespace LorneTro.Typographics.ViewModels
 {

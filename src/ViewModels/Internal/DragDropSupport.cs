@@ -2,6 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
+using GongSolutions.Wpf.DragDrop;
 using LorneTro.Controls;
 
 namespace LorneTro.ViewModels.Internal
@@ -26,11 +28,54 @@ namespace LorneTro.ViewModels.Internal
             this.view.PreviewMouseLeftButtonDown += this.HandlePreviewMouseLeftButtonDown;
         }
 
+        /// <summary>
+        /// Receives the dropped tree items.
+        /// </summary>
+        public virtual IDropTarget DropHandler { get; set; }
+
+        /// <summary>
+        /// Dropped on the upper or lower quarter of a node's header, the item goes before or after
+        /// that node; dropped on the rest of the header, it becomes the node's last child; dropped
+        /// below all nodes, it becomes the last top-level node. A node is never dropped into
+        /// itself or its own descendants.
+        /// </summary>
         private void HanleDrop(object sender, DragEventArgs e)
         {
             if (e.Data.GetDataPresent("inadt"))
             {
-                e.Data.GetData("inadt");
+                var data = e.Data.GetData("inadt") as MemberNode;
+                if (data == null || this.DropHandler == null)
+                    return;
+                DependencyObject element = e.OriginalSource as DependencyObject;
+                while (element != null && !(element is MemberNode))
+                {
+                    element = VisualTreeHelper.GetParent(element);
+                }
+                var target = element as MemberNode;
+                ItemsControl targetParent = this.view;
+                int insertIndex = this.view.Items.Count;
+                if (target != null)
+                {
+                    for (var node = target; node != null; node = node.Parent as MemberNode)
+                    {
+                        if (node == data)
+                            return;
+                    }
+                    var header = (FrameworkElement)target.Header;
+                    double y = e.GetPosition(header).Y;
+                    if (y < header.ActualHeight / 4 || y > header.ActualHeight * 3 / 4)
+                    {
+                        targetParent = (ItemsControl)target.Parent;
+                        insertIndex = targetParent.Items.IndexOf(target) + (y < header.ActualHeight / 4 ? 0 : 1);
+                    }
+                    else
+                    {
+                        targetParent = target;
+                        insertIndex = target.Items.Count;
+                    }
+                }
+                var sourceParent = (ItemsControl)data.Parent;
+                this.DropHandler.Drop(new DropInfo(data, sourceParent.Items, targetParent.Items, insertIndex));
             }
         }
 
@@ -79,7 +124,8 @@ namespace LorneTro.ViewModels.Internal
             object item = this.view.SelectedItem;
 
             DataObject data = null;
-            data = new DataObject("inadt", item);
+            if (item != null)
+                data = new DataObject("inadt", item);
 
             if (data != null)
             {

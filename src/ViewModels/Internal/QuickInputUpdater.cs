@@ -204,7 +204,7 @@ namespace LorneTro.ViewModels.Internal
         /// </summary>
         private PersonViewModel Source
         {
-            get { return lastSpouse ?? viewModel.MemberViewModel; }
+            get { return (PersonViewModel)lastSpouse ?? viewModel.MemberViewModel; }
         }
 
         void ITokenVisitor.Visit(PuMingToken token)

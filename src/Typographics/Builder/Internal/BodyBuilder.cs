@@ -772,7 +772,7 @@ namespace LorneTro.Typographics.Builder.Internal
             var size = TextRenderer.Measure(text, font, this.isDirectionVertical);
             // Children one level past EndLevel get no page reference, because their own entries
             // are not part of this document.
-            if ((context.Options.EndLevel != null) && ((context.Options.EndLevel.Value + 1) == member.Member.Level))
+            if ((context.Options.EndLevel > 0) && ((context.Options.EndLevel + 1) == member.Member.Level))
             {
                 indexContent = null;
             }
@@ -945,7 +945,7 @@ namespace LorneTro.Typographics.Builder.Internal
 
             FontElement font = isMale ? childrenElement.Font : childrenElement.FemaleFont;
             IndexContent indexContent;
-            if ((context.Options.EndLevel != null) && ((context.Options.EndLevel.Value + 1) == member.Member.Level))
+            if ((context.Options.EndLevel > 0) && ((context.Options.EndLevel + 1) == member.Member.Level))
             {
                 indexContent = null;
             }
@@ -1060,7 +1060,7 @@ namespace LorneTro.Typographics.Builder.Internal
             // Daughters start a new line only for NewLine. Sons start a new line for every
             // position except CurrentLine, so NewLineMaleOnly breaks for sons and not for
             // daughters.
-            bool flag = isFemale ? childrenElement.Position == ChildrenPosition.NewLine : (childrenElement.Position != ChildrenPosition.CurrentLine);
+            bool flag = isFemale ? childrenElement.Position == ChildrenPosition.NewLine : (childrenElement.Position != ChildrenPosition.Inline);
             if (flag)
             {
                 this.AppendLine(header);

@@ -114,7 +114,7 @@ namespace LorneTro.Typographics.Builder.Internal
                 // An Absolute name sits just after the text, half a line below in vertical text or
                 // half an em to the right in horizontal text, centred across the text, and counts
                 // as part of the boxed text.
-                if (name.Position == LevelNamePosition.Absolute)
+                if (name.Position == LevelNamePosition.Union)
                 {
                     var indent = 0d;
                     var typeface = name.Font.GetTypeface();
@@ -204,7 +204,7 @@ namespace LorneTro.Typographics.Builder.Internal
             }
 
             // 字称
-            if (sector != null && name.Position != LevelNamePosition.Absolute)
+            if (sector != null && name.Position != LevelNamePosition.Union)
             {
                 var s = nameSize;
                 // Left and Top leave a gap of 0.2 of the name's own size, Right and Bottom the

@@ -97,7 +97,7 @@ namespace LorneTro.Typographics.Builder.Internal
                     .SetVertical(isDirectionVertical)
                     .SetFont(name.Font);
                 nameSize = TextRenderer.Measure(levelName, name.Font, isDirectionVertical);
-                if (name.Position == LevelNamePosition.Absolute)
+                if (name.Position == LevelNamePosition.Union)
                 {
                     var indent = 0d;
                     var typeface = name.Font.GetTypeface();
@@ -182,7 +182,7 @@ namespace LorneTro.Typographics.Builder.Internal
             }
 
             // 字称
-            if (sector != null && name.Position != LevelNamePosition.Absolute)
+            if (sector != null && name.Position != LevelNamePosition.Union)
             {
                 var s = nameSize;
                 switch (name.Position)
