@@ -106,6 +106,11 @@ namespace LorneTro.Controllers
         void Rearrage();
 
         /// <summary>
+        /// 删除选中的成员
+        /// </summary>
+        void Delete();
+
+        /// <summary>
         /// 显示错误信息
         /// </summary>
         void Error(string message, Exception exception = null);

@@ -866,6 +866,49 @@ namespace LorneTro.Controllers
         }
 
         /// <summary>
+        /// A member with children is deleted in the mode picked in the delete dialog; one without
+        /// is deleted after a question. The tree is then read again from the parent, or whole.
+        /// </summary>
+        public void Delete()
+        {
+            var node = this.tree.SelectedNode;
+            if (node == null)
+                return;
+            bool moveChildren = false;
+            if (node.MemberIndex.HasChildren)
+            {
+                var dialog = new DeleteDialog();
+                var viewModel = new DeleteViewModel(dialog);
+                dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                dialog.DataContext = viewModel;
+                dialog.Owner = this.window;
+                if (!dialog.ShowDialog().GetValueOrDefault())
+                    return;
+                moveChildren = viewModel.Result == DeletionMode.DeleteAndMove;
+            }
+            else if (!AskQuestion("确定要删除" + node.MemberIndex.PuMing + "?"))
+            {
+                return;
+            }
+
+            workspace.Reset();
+            using (var session = genealogyDb.OpenSession())
+            {
+                session.DeleteMember(node.MemberIndex.Id, moveChildren);
+            }
+            var parent = node.Parent as MemberNode;
+            if (parent == null)
+            {
+                this.tree.LoadAsync();
+            }
+            else
+            {
+                this.tree.ResetNodeState(parent);
+                parent.IsSelected = true;
+            }
+        }
+
+        /// <summary>
         /// Only one search window exists at a time; a second request brings the existing one to the
         /// front. The field is cleared when that window closes.
         /// </summary>

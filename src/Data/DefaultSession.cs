@@ -370,6 +370,37 @@ namespace LorneTro.Data
 
 
 
+        /// <summary>
+        /// With moveChildren the children take the member's place under its parent, and they and
+        /// their descendants move a generation up; otherwise the whole branch is deleted with it.
+        /// </summary>
+        public void DeleteMember(int id, bool moveChildren)
+        {
+            var member = GetMember(id);
+            if (moveChildren)
+            {
+                foreach (var child in GetChildren(id))
+                {
+                    child.ParentId = member.ParentId;
+                    MoveUp(child);
+                }
+                // The children are saved under their new parent before the delete takes the
+                // member's branch.
+                Flush();
+            }
+            Remove(member);
+            Flush();
+        }
+
+        void MoveUp(Member member)
+        {
+            member.Level--;
+            foreach (var child in GetChildren(member.Id))
+            {
+                MoveUp(child);
+            }
+        }
+
         public IList<Member> GetChildren(int? id)
         {
             // A null id compares as IS NULL here, so GetChildren(null) returns the roots stored

@@ -211,6 +211,11 @@ namespace LorneTro.Data
         void Remove<TEntity>(TEntity entity) where TEntity : class;
 
         /// <summary>
+        /// 删除成员; moveChildren 为 true 时子女移到其父亲名下
+        /// </summary>
+        void DeleteMember(int id, bool moveChildren);
+
+        /// <summary>
         /// 刷新到数据库
         /// </summary>
         /// <returns>The changes.</returns>

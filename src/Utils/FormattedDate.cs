@@ -41,6 +41,31 @@ namespace LorneTro.Utils
         }
 
         /// <summary>
+        /// The solar date part, edited while Format is Solar.
+        /// </summary>
+        public virtual SolarDate Solar
+        {
+            get { return solar; }
+        }
+
+        /// <summary>
+        /// The lunar date part, edited while Format is Lunar.
+        /// </summary>
+        public virtual LunarDate Lunar
+        {
+            get { return lunar; }
+        }
+
+        /// <summary>
+        /// The custom text, edited while Format is Custom; setting it goes through SetValue.
+        /// </summary>
+        public virtual string Text
+        {
+            get { return text; }
+            set { SetValue(DateFormat.Custom, value); }
+        }
+
+        /// <summary>
         /// The stored form for the current format: "year:month:day:hours:minutes" for solar and
         /// lunar dates, the text itself for a custom one. An empty solar date gives "::::".
         /// </summary>
@@ -76,6 +101,7 @@ namespace LorneTro.Utils
                     if (text != value)
                     {
                         text = value;
+                        OnPropertyChanged("Text");
                         OnPropertyChanged("Value");
                     }
                     break;
@@ -109,6 +135,7 @@ namespace LorneTro.Utils
             if (text != null)
             {
                 text = null;
+                OnPropertyChanged("Text");
                 OnPropertyChanged("Value");
             }
         }

@@ -65,7 +65,7 @@ namespace LorneTro.ViewModels
             });
             ChargeCommand = new RelayCommand(x =>
             {
-                System.Diagnostics.Process.Start(ChargeUrl);
+                Platform.LaunchUrl(ChargeUrl);
             });
         }
 

@@ -70,7 +70,7 @@ namespace LorneTro.ViewModels
                 {
                     // file_path is appended straight to the site root, so it is expected to start
                     // with a slash.
-                    var fileUrl = "http://www.familybook.example" + cloudFile.file_path;
+                    var fileUrl = (Environment.GetEnvironmentVariable("LORNETRO_SERVER_URL") ?? "http://www.familybook.example") + cloudFile.file_path;
                     var dlg = new Microsoft.Win32.SaveFileDialog()
                     {
                         FileName = cloudFile.file_name,

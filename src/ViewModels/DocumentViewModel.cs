@@ -14,6 +14,8 @@ namespace LorneTro.ViewModels
       
         private FixedDocumentSequence document;
 
+        private XpsDocument xpsDocument;
+
         /// <summary>
         /// 创建 <see cref="DocumentViewModel"/> 的新实例.
         /// </summary>
@@ -50,11 +52,11 @@ namespace LorneTro.ViewModels
         /// <param name="fileName"></param>
         public virtual void LoadAsync(string fileName)
         {
-            using (var xpsDocument = new XpsDocument(fileName, FileAccess.Read))
-            {
-                document = xpsDocument.GetFixedDocumentSequence();
-                OnPropertyChanged(nameof(Document));
-            }
+            // The package stays open while the document is shown, since its pages are read from
+            // it as the viewer displays them.
+            xpsDocument = new XpsDocument(fileName, FileAccess.Read);
+            document = xpsDocument.GetFixedDocumentSequence();
+            OnPropertyChanged(nameof(Document));
         }
     }
 }

@@ -87,6 +87,7 @@ namespace LorneTro.ViewModels
         public PaymentViewModel(PaymentDialog dialog, int pageCount, float unitPrice)
         {
             this.dialog = dialog;
+            dialog.Closed += Dialog_Closed;
             this.pageCount = pageCount;
             this.unitPrice = unitPrice;
             service = AppService.Instance;
@@ -126,7 +127,7 @@ namespace LorneTro.ViewModels
             {
                 if (!string.IsNullOrEmpty(vipLink))
                 {
-                    Process.Start(vipLink);
+                    Platform.LaunchUrl(vipLink);
 
                 }
             });

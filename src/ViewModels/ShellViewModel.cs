@@ -141,6 +141,12 @@ namespace LorneTro.ViewModels
 			// Commands that act on an open genealogy file are enabled only while GenealogyDb is
 			// non-null.
 			StatCommand = new Command(this.controller.Stat, () => this.controller.GenealogyDb != null);
+			SearchCommand = new Command(this.controller.Search, () => this.controller.GenealogyDb != null);
+			HangEditCommand = new Command(this.controller.HangEdit, () => this.controller.GenealogyDb != null);
+			// These act on the member selected in the tree.
+			RepairLevelCommand = new Command(this.controller.RepairLevel, () => this.controller.Tree.SelectedNode != null);
+			RearrangeCommand = new Command(this.controller.Rearrage, () => this.controller.Tree.SelectedNode != null);
+			DeleteCommand = new Command(this.controller.Delete, () => this.controller.Tree.SelectedNode != null);
 			ExitCommand = new Command(() => this.controller.Exit());
 			DateConverterCommand = new Command(() => this.controller.DateConverter());
 			AddressSearchCommand = new Command(() => this.controller.AddressSearch());
@@ -279,6 +285,16 @@ namespace LorneTro.ViewModels
 		public virtual ICommand PropertiesCommand { get; }
 
 		public virtual ICommand StatCommand { get; }
+
+		public virtual ICommand SearchCommand { get; }
+
+		public virtual ICommand HangEditCommand { get; }
+
+		public virtual ICommand RepairLevelCommand { get; }
+
+		public virtual ICommand RearrangeCommand { get; }
+
+		public virtual ICommand DeleteCommand { get; }
 
 		public virtual ICommand UpgradeCommand { get; }
 

@@ -51,7 +51,7 @@ namespace LorneTro.Tests
         }
 
         // The spouse and the child are saved as SpouseViewModel.Save and QuickInputUpdater do.
-        private static (int Root, Spouse Wife, Member Son) AddFamily(ISession session)
+        private static (int Root, Member Son) AddFamily(ISession session)
         {
             var root = session.GetAncestorIndexes().Single();
             var wife = new Spouse { OwnerId = root.Id, PuMing = "王氏", Gender = Gender.Female, Ordinal = 1 };
@@ -60,7 +60,7 @@ namespace LorneTro.Tests
             var son = new Member { ParentId = root.Id, MotherId = wife.Id, PuMing = "长子", Gender = Gender.Male, Level = root.Level + 1, Ordinal = 1, History = "赞" };
             session.Add(son);
             session.Flush();
-            return (root.Id, wife, son);
+            return (root.Id, son);
         }
 
         [Fact]
@@ -130,25 +130,19 @@ namespace LorneTro.Tests
                     session.Flush();
                     grandsonId = grandson.Id;
 
-                    var son = session.GetMember(family.Son.Id);
-                    foreach (var child in session.GetChildren(son.Id))
-                    {
-                        child.ParentId = son.ParentId;
-                        child.Level = son.Level;
-                    }
-                    session.Remove(son);
-                    session.Flush();
+                    session.DeleteMember(family.Son.Id, true);
                 }
 
                 using (var session = db.OpenSession())
                 {
                     var moved = session.GetMember(Assert.Single(session.GetChildrenIndexes(rootId)).Id);
                     Assert.Equal(grandsonId, moved.Id);
+                    Assert.Equal(2, moved.Level);
+                    Assert.Equal(3, Assert.Single(session.GetChildren(moved.Id)).Level);
                     Assert.Null(moved.MotherId);
                     Assert.Equal(new[] { "王氏" }, session.Query<Spouse>().Select(x => x.PuMing).ToArray());
 
-                    session.Remove(moved);
-                    session.Flush();
+                    session.DeleteMember(moved.Id, false);
                 }
 
                 using (var session = db.OpenSession())
@@ -160,28 +154,20 @@ namespace LorneTro.Tests
         }
 
         [Fact]
-        public void NewerSchemaIsRefused()
+        public void NewerSchemaIsRefusedAndOlderUpgraded()
         {
             var file = NewFile();
             GenealogyDb.Create(file).Dispose();
             Execute(file, "update [ZP_PROPS] set [_INT]=4 where [_KEY]='db_schema_version'");
-
             using (var db = GenealogyDb.FromFile(file))
             {
                 var result = db.Validate();
                 Assert.False(result.IsValid || result.SchemaUpdateRequired || result.MigrationRequired);
                 Assert.Equal("该家谱文件需要更高版本的软件才能打开", result.Message);
             }
-        }
 
-        // A version 2 file lacks the Village column that UpgradeSchemaToV2 adds.
-        [Fact]
-        public void OlderSchemaIsUpgraded()
-        {
-            var file = NewFile();
-            GenealogyDb.Create(file).Dispose();
+            // Version 2 lacks the Village column that UpgradeSchemaToV2 adds.
             Execute(file, "update [ZP_PROPS] set [_INT]=2 where [_KEY]='db_schema_version'; alter table [Person] drop column [Village]");
-
             using (var db = GenealogyDb.FromFile(file))
             {
                 Assert.True(db.Validate().SchemaUpdateRequired);

@@ -48,6 +48,7 @@ CREATE TABLE [Photo](
   [ContentId] INT NOT NULL);
 CREATE INDEX [IX_Photo_OwnerId] ON [Photo]([OwnerId]);
 -- The cascades mapped in GenealogyDbContext: deleting a person deletes its children and spouses,
--- all the way down, and their photos, and clears MotherId where it named one of them. The file
--- runs with foreign keys off, so a trigger does it; it stays on one line, as lines ending in ';' end a statement.
+-- all the way down, and their photos, and clears MotherId where it named one of them. Connections
+-- run with foreign keys off, so a trigger does it. It stays on one line, because a line ending
+-- in a semicolon ends a statement.
 CREATE TRIGGER [Person_Delete] AFTER DELETE ON [Person] BEGIN UPDATE [Person] SET [MotherId]=NULL WHERE [MotherId] IN (WITH RECURSIVE [d]([Id]) AS (SELECT old.[Id] UNION SELECT [p].[Id] FROM [Person] [p], [d] WHERE [p].[ParentId]=[d].[Id] OR [p].[OwnerId]=[d].[Id]) SELECT [Id] FROM [d]); DELETE FROM [Photo] WHERE [OwnerId] IN (WITH RECURSIVE [d]([Id]) AS (SELECT old.[Id] UNION SELECT [p].[Id] FROM [Person] [p], [d] WHERE [p].[ParentId]=[d].[Id] OR [p].[OwnerId]=[d].[Id]) SELECT [Id] FROM [d]); DELETE FROM [Person] WHERE [Id] IN (WITH RECURSIVE [d]([Id]) AS (SELECT old.[Id] UNION SELECT [p].[Id] FROM [Person] [p], [d] WHERE [p].[ParentId]=[d].[Id] OR [p].[OwnerId]=[d].[Id]) SELECT [Id] FROM [d]); END;
