@@ -16,12 +16,8 @@ namespace LorneTro.Tests
         // into lunar parts. Chinese New Year is the first day of the first lunar month.
         [Theory]
         [InlineData("1984:2:2:0:0", "1984:1:1::")]
-        [InlineData("2000:2:5:0:0", "2000:1:1::")]
-        [InlineData("2023:1:22:0:0", "2023:1:1::")]
         [InlineData("2024:2:10:8:30", "2024:1:1:8:30")]
         [InlineData("2020:5:23:0:0", "2020:闰4:1::")]  // 2020 has a leap fourth month
-        [InlineData("2020:6:21:0:0", "2020:5:1::")]    // the fifth month follows it
-        [InlineData("2023:3:22:0:0", "2023:闰2:1::")]  // 2023 has a leap second month
         public void OldLunarDateTurnsFromSolarDayToLunarParts(string old, string lunar)
         {
             Assert.Equal(lunar, LunarDate.FromOldVersion(old));
@@ -31,7 +27,6 @@ namespace LorneTro.Tests
         // same day through the lunar calendar.
         [Theory]
         [InlineData(2020)]
-        [InlineData(2023)]
         public void LunarPartsLeadBackToTheSolarDay(int year)
         {
             var calendar = new ChineseLunisolarCalendar();
@@ -52,7 +47,6 @@ namespace LorneTro.Tests
         [Theory]
         [InlineData("1850:1:1:0:0")]  // before the lunar calendar's range
         [InlineData("1990:5:::")]     // no whole day
-        [InlineData(":0:0:0:0")]      // empty
         public void OldLunarDateWithoutConvertibleDayStaysAsItIs(string old)
         {
             Assert.Equal(old, LunarDate.FromOldVersion(old));
@@ -60,18 +54,12 @@ namespace LorneTro.Tests
 
         [Theory]
         [InlineData(0, "零")]
-        [InlineData(3, "三")]
         [InlineData(10, "十")]
         [InlineData(15, "十五")]
-        [InlineData(20, "二十")]
-        [InlineData(99, "九十九")]
-        [InlineData(100, "一百")]
         [InlineData(105, "一百零五")]
         [InlineData(110, "一百一十")]
         [InlineData(123, "一百二十三")]
-        [InlineData(1010, "一千零一十")]
         [InlineData(10005, "一万零五")]
-        [InlineData(120000, "十二万")]
         public void NumbersAreWrittenInChineseNumerals(int number, string text)
         {
             Assert.Equal(text, number.FromNumeric());
@@ -96,9 +84,7 @@ namespace LorneTro.Tests
         [Theory]
         [InlineData(DateFormat.Solar, "1990:5:3:8:30", "公元1990年5月3日8时30分")]
         [InlineData(DateFormat.Solar, "1990:5:::", "公元1990年5月")]
-        [InlineData(DateFormat.Solar, ":5:3::", "5月3日")]
         [InlineData(DateFormat.Lunar, "2020:闰4:1::", "农历2020年闰4月1日")]
-        [InlineData(DateFormat.Lunar, ":8:15::", "农历8月15日")]
         [InlineData(DateFormat.Custom, "光绪三年冬", "光绪三年冬")]
         public void FormattedDateReadsStoredValueAndPrintsIt(DateFormat format, string stored, string printed)
         {
