@@ -2,7 +2,6 @@
 // interface, the drop information and the default handler that moves the dragged item from its
 // collection into the target collection at the insert index.
 using System.Collections;
-using System.Windows;
 
 namespace GongSolutions.Wpf.DragDrop
 {
@@ -15,14 +14,10 @@ namespace GongSolutions.Wpf.DragDrop
         IEnumerable TargetCollection { get; }
 
         int InsertIndex { get; }
-
-        DragDropEffects Effects { get; set; }
     }
 
     public interface IDropTarget
     {
-        void DragOver(IDropInfo dropInfo);
-
         void Drop(IDropInfo dropInfo);
     }
 
@@ -43,18 +38,10 @@ namespace GongSolutions.Wpf.DragDrop
         public IEnumerable TargetCollection { get; }
 
         public int InsertIndex { get; }
-
-        public DragDropEffects Effects { get; set; }
     }
 
     public class DefaultDropHandler : IDropTarget
     {
-        public virtual void DragOver(IDropInfo dropInfo)
-        {
-            dropInfo.Effects = dropInfo.Data != null && dropInfo.TargetCollection is IList
-                ? DragDropEffects.Move : DragDropEffects.None;
-        }
-
         public virtual void Drop(IDropInfo dropInfo)
         {
             var source = dropInfo.SourceCollection as IList;
