@@ -67,9 +67,6 @@ namespace Aspose.Page.XPS.Presentation.Pdf
     {
         public PdfDevice(Stream output)
         {
-            Output = output;
         }
-
-        public Stream Output { get; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for System.Windows.Interactivity, which no registry here serves: the Behavior<T> base
-// class that Controls/TreeViewBehavior uses, attached to an object through Attach and Detach.
+// class that Controls/TreeViewBehavior uses, attached to an object through Attach.
 using System.Windows;
 
 namespace System.Windows.Interactivity
@@ -14,17 +14,7 @@ namespace System.Windows.Interactivity
             OnAttached();
         }
 
-        public void Detach()
-        {
-            OnDetaching();
-            AssociatedObject = null;
-        }
-
         protected virtual void OnAttached()
-        {
-        }
-
-        protected virtual void OnDetaching()
         {
         }
     }

@@ -25,10 +25,10 @@ namespace LorneTro.Tests
 
         // Every solar day of a year with a leap month maps to lunar parts that lead back to the
         // same day through the lunar calendar.
-        [Theory]
-        [InlineData(2020)]
-        public void LunarPartsLeadBackToTheSolarDay(int year)
+        [Fact]
+        public void LunarPartsLeadBackToTheSolarDay()
         {
+            const int year = 2020;
             var calendar = new ChineseLunisolarCalendar();
             for (var day = new DateTime(year, 1, 1); day.Year == year; day = day.AddDays(1))
             {
