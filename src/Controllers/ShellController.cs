@@ -196,10 +196,21 @@ namespace LorneTro.Controllers
             var startPage = new StartPage();
             var startViewModel = new StartViewModel(this, startPage.listView);
             startPage.DataContext = startViewModel;
+            startPage.listView.MouseDoubleClick += (sender, e) => ActivateClickedItem((ItemsControl)sender, e, startViewModel.ItemActivateCommand);
 
             navigation.Navigate(startPage);
 
             startViewModel.LoadAsync(isInitializing);
+        }
+
+        /// <summary>
+        /// A list's double-click runs its item command only when the click fell on an item, not on
+        /// a header or empty space.
+        /// </summary>
+        static void ActivateClickedItem(ItemsControl list, System.Windows.Input.MouseButtonEventArgs e, System.Windows.Input.ICommand command)
+        {
+            if (ItemsControl.ContainerFromElement(list, (DependencyObject)e.OriginalSource) != null && command.CanExecute(null))
+                command.Execute(null);
         }
 
         public virtual void Login()
@@ -354,6 +365,7 @@ namespace LorneTro.Controllers
             var index = new LorneTro.Typographics.Views.Index();
             var indexViewModel = new LorneTro.Typographics.ViewModels.IndexViewModel(this, index);
             index.DataContext = indexViewModel;
+            index.listView.MouseDoubleClick += (sender, e) => ActivateClickedItem((ItemsControl)sender, e, indexViewModel.ItemActivateCommand);
             indexViewModel.LoadAsync();
             navigation.Navigate(index);
         }
@@ -549,6 +561,7 @@ namespace LorneTro.Controllers
             IEnumerable<MemberIndex> rootMembers = null;
             IEnumerable<SettingsItem<int>> relationships = null;
             IEnumerable<SettingsItem<int>> spouseships = null;
+            bool formatDescriptionDate = false;
             // The work on the window thread runs only after loading succeeds. It closes the
             // previous file first, then installs the new database, so the old one is disposed
             // before the new one becomes current.
@@ -556,6 +569,8 @@ namespace LorneTro.Controllers
             {
                 Close();
                 this.genealogyDb = db;
+                // The setter writes to the current file, so it runs once the new file is current.
+                workspace.FormatDescriptionDate = formatDescriptionDate;
                 shell.IsLoaded = true;
                 shell.IsBusy = false;
                 UpdateTitle();
@@ -616,6 +631,7 @@ namespace LorneTro.Controllers
                     rootMembers = session.GetAncestorIndexes();
                     relationships = session.GetRelationships();
                     spouseships = session.GetSpouseships();
+                    bool.TryParse(session.GetTextProperty("formatDescriptionDate"), out formatDescriptionDate);
                     var json = session.GetTextProperty("formOptions");
                     // A file with no stored form options gets default options rather than a null
                     // value.
@@ -785,28 +801,28 @@ namespace LorneTro.Controllers
 
         /// <summary>
         /// Creating the file clears the current one first. A failure is shown as a notification,
-        /// and the busy flag is reset in every case.
+        /// and the busy flag is reset in every case. The created file is then opened as any other,
+        /// so the workspace gets its relationships, spouseships, form options and title.
         /// </summary>
         public void New(string fileName)
         {
             Home();
             this.Close();
-            MruList.TryAdd(fileName);
             try
             {
                 shell.IsBusy = true;
-                this.genealogyDb = GenealogyDb.Create(fileName, true);
-                shell.IsLoaded = true;
-                this.tree.LoadAsync();
+                GenealogyDb.Create(fileName, true).Dispose();
             }
             catch (Exception ex)
             {
                 Error("创建家谱文件失败", ex);
+                return;
             }
             finally
             {
                 shell.IsBusy = false;
             }
+            Open(fileName);
         }
         /// <summary>
         /// 打开九族文件

@@ -280,7 +280,9 @@ namespace LorneTro.ViewModels
         {
             // Polls every 5 seconds until a query reports the order paid, the method changes to
             // Balance, or isRunning is cleared. The sleep comes before the first query, so the
-            // earliest check is after 5 seconds.
+            // earliest check is after 5 seconds. A poller whose thread is no longer the current
+            // poll thread was stopped: it ends before completing anything, and leaves the flag to
+            // the poller after it.
             while (isRunning && method != PaymentMethod.Balance)
             {
                 Thread.Sleep(5000);
@@ -306,6 +308,8 @@ namespace LorneTro.ViewModels
 
                    
                 }
+                if (thread != Thread.CurrentThread)
+                    return;
                 if (payed)
                 {
                     var dispatcher = dialog.Dispatcher;
@@ -327,30 +331,13 @@ namespace LorneTro.ViewModels
         }
 
         /// <summary>
-        /// Thread.Abort raises ThreadAbortException inside Poll, which may be asleep or in the
-        /// middle of a query. isRunning is cleared in all cases so RunPollingThread can start a new
-        /// thread.
+        /// Stops the poll cooperatively: once thread no longer names it, Poll ends after its
+        /// current sleep or query. isRunning is cleared so RunPollingThread can start a new thread.
         /// </summary>
         private void StopPollThread()
         {
-            try
-            {
-                if (thread != null)
-                {
-                    thread.Abort();
-                }
-            }
-            catch (Exception x)
-            {
-
-                Console.WriteLine(x.Message);
-            }
-            finally
-            {
-                isRunning = false;
-            }
-           
-
+            thread = null;
+            isRunning = false;
         }
 
         private void RunPollingThread()
@@ -363,8 +350,8 @@ namespace LorneTro.ViewModels
             }
             isRunning = true;
             var t = new Thread(Poll);
-            t.Start();
             thread = t;
+            t.Start();
         }
 
         /// <summary>

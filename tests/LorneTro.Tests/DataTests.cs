@@ -263,6 +263,29 @@ insert into [Member] values (3, 1, 2, 2, 1, '长子', 0, null, '0::0:0:0:0');");
             }
         }
 
+        // WorkspaceViewModel.FormatDescriptionDate writes the box into the file, and
+        // ShellController.Open reads it back when the file is opened again.
+        [Fact]
+        public void FormatDescriptionDateIsKeptInTheFile()
+        {
+            var file = NewFile();
+            GenealogyDb.Create(file).Dispose();
+            foreach (var value in new[] { true, false })
+            {
+                using (var db = GenealogyDb.FromFile(file))
+                using (var session = db.OpenSession())
+                {
+                    session.SetProperty("formatDescriptionDate", value.ToString());
+                }
+                using (var db = GenealogyDb.FromFile(file))
+                using (var session = db.OpenSession())
+                {
+                    Assert.True(bool.TryParse(session.GetTextProperty("formatDescriptionDate"), out var read));
+                    Assert.Equal(value, read);
+                }
+            }
+        }
+
         [Fact]
         public void OpenRejectsWhatIsNoGenealogyFile()
         {

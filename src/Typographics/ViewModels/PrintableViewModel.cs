@@ -256,12 +256,13 @@ namespace LorneTro.Typographics.ViewModels
             {
                 var assembly = this.GetType().Assembly;
                 // The license is copied to a seekable MemoryStream and rewound before SetLicense
-                // reads it.
+                // reads it. No license ships, so the stream is null and SetLicense gets an empty
+                // one, which it refuses.
                 using (Stream stream = assembly.GetManifestResourceStream("LorneTro.license.xml")) 
                 {
                     using (var tmp = new MemoryStream()) 
                     {
-                        stream.CopyTo(tmp);
+                        stream?.CopyTo(tmp);
                         tmp.Seek(0, SeekOrigin.Begin);
                         new Aspose.Page.License().SetLicense(tmp);
                     }
