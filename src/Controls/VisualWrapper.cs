@@ -49,10 +49,6 @@ namespace LorneTro.Controls
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
-            drawingContext.DrawRectangle(
-                Brushes.Red,
-                new Pen(Brushes.Red, 2),
-                new Rect(10, 10, 100, 100));
         }
 
         protected override int VisualChildrenCount
