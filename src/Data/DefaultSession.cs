@@ -246,11 +246,13 @@ namespace LorneTro.Data
             int skip = (page - 1) * pageSize;
             // Skip, Take and Select on a raw SQL result run in memory over the materialized rows,
             // not in the database.
-            var memberAndFatherNames = t.Skip(skip).Take(pageSize).Select(x =>
+            var pageMembers = t.Skip(skip).Take(pageSize).ToList();
+            var fatherNames = this.GetNames(pageMembers.Where(x => x.ParentId.HasValue).Select(x => x.ParentId.Value).Distinct().ToArray());
+            var memberAndFatherNames = pageMembers.Select(x =>
                 new
                 {
                     Member = x,
-                    FatherName = x.Parent == null ? null : x.Parent.FatherName,
+                    FatherName = x.ParentId.HasValue && fatherNames.ContainsKey(x.ParentId.Value) ? fatherNames[x.ParentId.Value] : x.FatherName,
                 }).ToList();
             // The father name is copied onto the returned Member only after projection, since the
             // query yields it as a separate value.
@@ -335,11 +337,22 @@ namespace LorneTro.Data
             // NullReferenceException.
             Member child = this.context.Members.Find(id);
             // The new father takes over the child's place in the tree, and the child moves one
-            // level down as his only, first-ordinal child.
+            // level down as his only, first-ordinal child; the child's descendants move down too.
             father.ParentId = child.ParentId;
             father.Ordinal = child.Ordinal;
             father.Level = child.Level;
             child.Level++;
+            var pending = new Queue<int>();
+            pending.Enqueue(id);
+            while (pending.Count > 0)
+            {
+                int currentId = pending.Dequeue();
+                foreach (var descendant in this.context.Members.Where(x => x.ParentId == currentId).ToList())
+                {
+                    descendant.Level++;
+                    pending.Enqueue(descendant.Id);
+                }
+            }
             child.Ordinal = 1;
             child.Parent = father;
             this.context.Members.Add(father);
