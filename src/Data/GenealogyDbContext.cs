@@ -13,6 +13,10 @@ namespace LorneTro.Data
     /// </summary>
     public class GenealogyDbContext : DbContext
     {
+        private static readonly object interceptorLock = new object();
+
+        private static bool interceptorAdded;
+
         public GenealogyDbContext(string nameOrConnectionString)
             : base(nameOrConnectionString)
         {
@@ -25,9 +29,15 @@ namespace LorneTro.Data
         public GenealogyDbContext(DbConnection existingConnection, bool contextOwnsConnection)
             : base(existingConnection, contextOwnsConnection)
         {
-            // DbInterception.Add is global, so each context built this way adds one more
-            // interceptor.
-            DbInterception.Add(new SqliteInterceptor());
+            // DbInterception.Add is global, so the interceptor is registered only once.
+            lock (interceptorLock)
+            {
+                if (!interceptorAdded)
+                {
+                    DbInterception.Add(new SqliteInterceptor());
+                    interceptorAdded = true;
+                }
+            }
             this.Database.Log = x => { return; };
         }
 
