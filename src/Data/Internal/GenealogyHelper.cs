@@ -404,6 +404,7 @@ namespace LorneTro.Data.Internal
 
                     using (var context = new UpgradeDbContext(cn, false))
                     {
+                        context.Database.UseTransaction(transaction);
                         if (progressMonitor != null) progressMonitor.TaskName = "迁移数据";
                         {
                             UpgradeFromV10(cmd, context, progressMonitor);
