@@ -44,8 +44,8 @@ namespace LorneTro.Data
             var result = new Member();
             result.PuMing = puMing;
             result.Gender = Gender.Male;
-            // The child takes the parent's Level unchanged.
-            result.Level = result1.Level;
+            // The child is one generation below the parent.
+            result.Level = result1.Level + 1;
             result.ParentId = parentId;
             // New child goes after the last sibling; with siblings at ordinals 1, 2 and 5 it gets
             // 6, and a first child gets 1.
