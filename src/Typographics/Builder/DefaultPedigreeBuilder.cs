@@ -76,7 +76,7 @@ namespace LorneTro.Typographics.Builder {
 
                 // Span of generations per group; for example StartLevel 1 and EndLevel 9 give 9,
                 // then it is capped at the number of level rows the chart style has, such as 5.
-                int levels = endLevel - startLevel + 1;
+                int levels = endLevel > 0 ? endLevel - startLevel + 1 : levelElement.Count;
                 if (levels > levelElement.Count) {
                     levels = levelElement.Count;
                 }
@@ -132,7 +132,7 @@ namespace LorneTro.Typographics.Builder {
                     // group is shortened to just the remainder; in landscape it takes one extra
                     // level. For example EndLevel 12, group end 9, levels 5 gives 3, or 4 in
                     // landscape.
-                    if (endLevel - group.End < levels) {
+                    if (endLevel > 0 && endLevel - group.End < levels) {
                         int nextLevel = endLevel - group.End;
                         if (nextLevel < levels && this.IsLandscape) {
                             nextLevel++;
