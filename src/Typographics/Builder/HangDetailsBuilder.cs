@@ -238,9 +238,9 @@ namespace LorneTro.Typographics.Builder
 
             var gg = node.Member.Options;
             // Bit 4 of the member options blanks the name. When Options is null, dbxb is null, and
-            // null != 0 is true, so the name is blanked then too.
+            // the name is kept.
             var dbxb = gg == null ? null : (int?)(gg.Value & 4);
-            if (dbxb != 0)
+            if (dbxb.GetValueOrDefault() != 0)
             {
                 text = "  ";
             }
