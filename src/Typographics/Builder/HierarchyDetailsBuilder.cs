@@ -919,7 +919,8 @@ namespace LorneTro.Typographics.Builder {
                                 .SetX2(p2)
                                 .SetElement(lineElement);
                             currentPage.Add(line);
-                            return;
+                            currentPage = currentPage.Previous;
+                            continue;
                         }
                     }
                 }
@@ -937,7 +938,8 @@ namespace LorneTro.Typographics.Builder {
                                 .SetX2(p2)
                                 .SetElement(lineElement);
                             currentPage.Add(line);
-                            return;
+                            currentPage = currentPage.Previous;
+                            continue;
                         }
                     }
                 }
