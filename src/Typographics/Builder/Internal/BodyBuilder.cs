@@ -441,13 +441,13 @@ namespace LorneTro.Typographics.Builder.Internal
                     // 嫡系子女
                     if (gender == default(Gender))
                     {
-                        filteredMembers = parent.Children.Where(x => x.Gender == Gender.Male || !x.Gender.HasValue)
+                        filteredMembers = parent.Children.Where(x => x.Relationship == 0 && (x.Gender == Gender.Male || !x.Gender.HasValue))
                            .OrderBy(x => x.Ordinal)
                            .ToList();
                     }
                     else
                     {
-                        filteredMembers = parent.Children.Where(x => x.Gender == Gender.Female)
+                        filteredMembers = parent.Children.Where(x => x.Relationship == 0 && x.Gender == Gender.Female)
                            .OrderBy(x => x.Ordinal)
                            .ToList();
                     }
@@ -690,7 +690,7 @@ namespace LorneTro.Typographics.Builder.Internal
                             charMoFont = font;
                         }
                         var textMo = new TextContent().SetText(ch.ToString()).SetFont(charMoFont);
-                        Point point = this.isDirectionVertical ? new Point(this.textRow.X, this.textRow.Position + offset) : new Point(this.textRow.Position + offset, this.textRow.X);
+                        Point point = this.isDirectionVertical ? new Point(this.textRow.X, this.textRow.Position + offset) : new Point(this.textRow.Position + offset, this.textRow.Y);
                         textMo.SetLocation(point).SetVertical(this.isDirectionVertical);
                         var rect = new RectContent().SetBounds(new Rect(point, sizeOfChar)).SetBackground(System.Windows.Media.Colors.Black);
                         topContents.Add(rect);

@@ -68,11 +68,11 @@ namespace LorneTro.Typographics.Builder.Internal
             {
                 if (g == Gender.Male)
                 {
-                    brothers = father.Children.Where(x => x.Gender == null || x.Gender == Gender.Male).OrderBy(x => x.Ordinal).ToList();
+                    brothers = father.Children.Where(x => x.Relationship == 0 && (x.Gender == null || x.Gender == Gender.Male)).OrderBy(x => x.Ordinal).ToList();
                 }
                 else
                 {
-                    brothers = father.Children.Where(x => x.Gender == Gender.Female).OrderBy(x => x.Ordinal).ToList();
+                    brothers = father.Children.Where(x => x.Relationship == 0 && x.Gender == Gender.Female).OrderBy(x => x.Ordinal).ToList();
                 }
             }
             else
