@@ -125,6 +125,8 @@ namespace LorneTro.Typographics.Builder.Internal
             var templatePage = node.Page;
             var bounds = GetBlockRect(node, node.CellIndex);
             ImageContent lastImage = null;
+            var baseCellIndex = node.CellIndex;
+            double usedWidth = 0;
             var distance = element.Line.Thickness;
             while (imageSourceIterator.MoveNext())
             {
@@ -158,6 +160,8 @@ namespace LorneTro.Typographics.Builder.Internal
                         bounds = GetBlockRect(templatePage, templatePage.StartCellIndex, node.RowIndex);
                         bounds.Width -= width;
                         left = bounds.Right;
+                        baseCellIndex = templatePage.StartCellIndex - 1;
+                        usedWidth = 0;
                     }
                     else
                     {
@@ -170,14 +174,15 @@ namespace LorneTro.Typographics.Builder.Internal
                     var fontLength = font.FontSize * bodyElement.LineSpacing;
                     // The image width is rounded up to whole text columns, so that text after the
                     // image starts on a fresh column.
-                    var columns = width / fontLength;
+                    usedWidth += width;
+                    var columns = usedWidth / fontLength;
                     var columns2 = (int)Math.Floor(columns);
                     if (columns > columns2)
                     {
                         columns2++;
                     }
                     // 处理单元格索引，确保建议信息另起一行。
-                    var lastCellIndex = node.CellIndex + columns2;
+                    var lastCellIndex = baseCellIndex + columns2;
                     // The page's used-cell mark and its position only ever advance, never move
                     // back.
                     if (lastCellIndex > templatePage.LastCellIndex)
