@@ -144,12 +144,14 @@ namespace LorneTro.Typographics.Builder.Internal
                     double t = thickness / 2;
                     rect1.Inflate(-t, -t);
                     Color? bg = content.Background;
+                    var rc = new RectContent().SetBounds(rect1).SetStroke(border.Color).SetThickness(thickness)
+                      .SetDashStyle(border.DashStyle);
                     if (content.HasBackground && bg != null)
                     {
-                        cont = new RectContent().SetBounds(rect1).SetStroke(border.Color).SetThickness(thickness)
-                          .SetDashStyle(border.DashStyle).SetBackground(bg);
-                        contents.Add(cont);
+                        rc.SetBackground(bg);
                     }
+                    cont = rc;
+                    contents.Add(cont);
                 }
                 else if (content.HasBackground)
                 {
