@@ -87,6 +87,7 @@ namespace LorneTro.Typographics.Builder.Internal
             var number = this.level;
             var text = GetFormattedLevel();
             var textRegion = TextRenderer.GetBounds(text, r, level.Font, isDirectionVertical);
+            var textLocation = textRegion.Location;
             TextContent sector = null;
             var name = level.Name;
             string levelName = null;
@@ -253,12 +254,12 @@ namespace LorneTro.Typographics.Builder.Internal
                 region.Union(new Rect(sector.Location, s));
             }
 
-            // The heading text is placed at textRegion's location, which an Absolute name may have
-            // widened, moving the text if the name extends above or left of it.
+            // The heading text is placed at its measured location, before any Absolute name was
+            // merged into textRegion.
             var textContent = new TextContent()
                 .SetText(text)
                 .SetFont(level.Font)
-                .SetLocation(textRegion.Location)
+                .SetLocation(textLocation)
                 .SetVertical(isDirectionVertical);
             this.contents.Add(textContent);
 

@@ -58,6 +58,7 @@ namespace LorneTro.Typographics.Builder.Internal
             var number = level;
             var text = GetFormattedLevel();
             var textRegion = TextRenderer.GetBounds(text, r, main.Font, isDirectionVertical);
+            var textLocation = textRegion.Location;
 
             // The indent is kept and exposed so callers can read it; it is 0 unless set here in an
             // earlier Build.
@@ -247,7 +248,7 @@ namespace LorneTro.Typographics.Builder.Internal
             var textContent = new TextContent()
                 .SetText(text)
                 .SetFont(main.Font)
-                .SetLocation(textRegion.Location)
+                .SetLocation(textLocation)
                 .SetVertical(isDirectionVertical);
             this.contents.Add(textContent);
             if (sector != null)
