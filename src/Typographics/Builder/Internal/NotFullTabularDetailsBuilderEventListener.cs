@@ -125,8 +125,7 @@ namespace LorneTro.Typographics.Builder.Internal {
                     } else {
                         of += cellSize.Width * i;
                         s = new Point(page.Left + of, page.Top);
-                        double y = isEndPage ? page.Position : page.Bounds.Bottom;
-                        e = new Point(s.X, y);
+                        e = new Point(s.X, firstLabel.Bounds.Top);
                     }
                     lc = new LineContent().SetElement(lineElement).SetX1(s).SetX2(e);
                     page.Add(lc);
@@ -387,10 +386,10 @@ namespace LorneTro.Typographics.Builder.Internal {
                 if (!IsLandscape) {
                     if (IsRightToLeft) {
                         s = new Point(page.Bounds.Left, page.Top + GetFatherCellOffset());
-                        e = new Point(lastTitle.Bounds.Right, s.Y);
+                        e = new Point(lastTitle.Bounds.Left, s.Y);
                     } else {
                         s = new Point(page.Bounds.Right, page.Top + GetFatherCellOffset());
-                        e = new Point(lastTitle.Bounds.Left, s.Y);
+                        e = new Point(lastTitle.Bounds.Right, s.Y);
                     }
                 } else {
                     s = new Point(GetFatherCellOffset() + page.Left, lastTitle.Bounds.Bottom);
@@ -413,9 +412,7 @@ namespace LorneTro.Typographics.Builder.Internal {
 
             Page page = lastPage;
             if (page == null) {
-                if (!IsLandscape) {
-                    return;
-                }
+                return;
             }
 
             DetailsElement details = model.Details;
@@ -427,8 +424,8 @@ namespace LorneTro.Typographics.Builder.Internal {
 
             bool isLast = false;
             // Pages are visited from lastPage backwards through Previous until a page has no
-            // predecessor, so every page chained before lastPage gets its lines. When lastPage is
-            // null in landscape, the first page.Bounds below dereferences null.
+            // predecessor, so every page chained before lastPage gets its lines. A null lastPage
+            // has already returned above.
             do {
                 Rect pageBounds = page.Bounds;
                 IList<TaggedRow> taggedRows = page.TaggedRows;
