@@ -678,9 +678,9 @@ namespace LorneTro.Typographics.Builder.Internal {
                 v.SetElement(lineElement);
                 page.Add(v);
             }
-            // LastLinedIndex keeps the smallest full-lined index, which the short-line passes in
+            // LastLinedIndex keeps the highest full-lined index, which the short-line passes in
             // AddPreviousNodeLines continue from.
-            if (cellIndex < page.LastLinedIndex) {
+            if (cellIndex > page.LastLinedIndex) {
                 page.LastLinedIndex = cellIndex;
             }
         }

@@ -729,7 +729,7 @@ namespace LorneTro.Typographics.Builder.Internal
 				throw new ArgumentNullException("pages");
 			}
 			Page page = lastPage;
-			if (page == null && !IsLandscape)
+			if (page == null)
 			{
 				return;
 			}
@@ -1037,7 +1037,7 @@ namespace LorneTro.Typographics.Builder.Internal
 
 		/// <summary>
 		/// Draws a full-height divider after cellIndex with the details line. LastLinedIndex only
-		/// ever moves down here, so it records the lowest index lined so far.
+		/// ever moves up here, so it records the highest index lined so far.
 		/// </summary>
 		protected virtual void AddFullCellLine(Page page, int cellIndex)
 		{
@@ -1064,7 +1064,7 @@ namespace LorneTro.Typographics.Builder.Internal
 					lineContent.SetElement(lineElement);
 					page.Add(lineContent);
 				}
-				if (cellIndex < page.LastLinedIndex)
+				if (cellIndex > page.LastLinedIndex)
 				{
 					page.LastLinedIndex = cellIndex;
 				}
