@@ -276,6 +276,7 @@ namespace LorneTro.Typographics.Builder.Internal
                         break;
                     case ContentAlignment.Far:
                         ly = bounds.Bottom - region.Bottom;
+                        ly -= indent;
                         break;
                 }
             }
