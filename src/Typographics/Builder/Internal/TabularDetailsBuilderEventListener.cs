@@ -657,8 +657,8 @@ namespace LorneTro.Typographics.Builder.Internal
             }
 
             var page = lastPage;
-            // In landscape a null lastPage passes this guard, and the loop then dereferences it.
-            if (page == null && !this.IsLandscape) return;
+            // Without a last page there is nothing to rule.
+            if (page == null) return;
 
             var element = model.Details;
             var line = element.Line;
