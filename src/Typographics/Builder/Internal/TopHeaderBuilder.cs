@@ -127,8 +127,8 @@ namespace LorneTro.Typographics.Builder.Internal
                     var z = thickness / 2;
                     rect2.Inflate(-z, -z);
                     var fillColorColor = content2.Background;
-                    // A bordered column is drawn only when it also has a background; otherwise its
-                    // border is not drawn at all.
+                    // A bordered column is filled only when it also has a background; otherwise
+                    // only its border is drawn.
                     if (content2.HasBackground && fillColorColor != null)
                     {
                         content = new RectContent()
@@ -137,6 +137,16 @@ namespace LorneTro.Typographics.Builder.Internal
                             .SetThickness(thickness)
                             .SetDashStyle(border.DashStyle)
                             .SetBackground(fillColorColor)
+                            ;
+                        contents.Add(content);
+                    }
+                    else
+                    {
+                        content = new RectContent()
+                            .SetBounds(rect2)
+                            .SetStroke(border.Color)
+                            .SetThickness(thickness)
+                            .SetDashStyle(border.DashStyle)
                             ;
                         contents.Add(content);
                     }
