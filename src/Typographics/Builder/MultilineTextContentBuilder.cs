@@ -192,8 +192,12 @@ namespace LorneTro.Typographics.Builder
             for (int i = 0; i < text.Length; i++)
             {
                 char ch = text[i];
-                // Every '\r' or '\n' moves to the next column, even when the buffer is empty, so
-                // repeated breaks leave empty columns.
+                // Every line break ('\r', '\n' or the pair "\r\n") moves to the next column, even
+                // when the buffer is empty, so repeated breaks leave empty columns.
+                if (ch == '\n' && i > 0 && text[i - 1] == '\r')
+                {
+                    continue;
+                }
                 if (ch == '\r' || ch == '\n')
                 {
                     // 进行换行
