@@ -285,7 +285,7 @@ namespace LorneTro.Typographics.Builder
                         if (isRtl)
                             current.Add(new LineContent().SetElement(lineElement).SetX1(row.Bounds.TopLeft).SetX2(row.Bounds.BottomLeft));
                         else
-                            current.Add(new LineContent().SetElement(lineElement).SetX1(row.Bounds.BottomLeft).SetX2(row.Bounds.BottomRight));
+                            current.Add(new LineContent().SetElement(lineElement).SetX1(row.Bounds.TopRight).SetX2(row.Bounds.BottomRight));
                     });
                 }
             }
@@ -338,9 +338,6 @@ namespace LorneTro.Typographics.Builder
                 // 0 to its last filled cell, and each page between them is spanned fully.
                 BuildLineContent(firstPage, startY, outlineElement.Rows - 1, cellSize);
                 BuildLineContent(lastPage, 0, lastPage.LastCellIndex, cellSize);
-                if (lastPage.Equals(firstPage.Next))
-                    return;
-
                 for (firstPage = firstPage.Next; firstPage != null; firstPage = firstPage.Next)
                 {
                     if (firstPage.Equals(lastPage))
@@ -404,6 +401,9 @@ namespace LorneTro.Typographics.Builder
 
                 if (nameElement.Line.IsEnabled && nameElement.Line.Thickness > 0)
                     BuildLineContent(firstPage, startY, lastY, cellSize, nameSize, nameElement.Line);
+
+                if (lineElement.IsEnabled && lineElement.Thickness > 0)
+                    AddRowLineRange(firstPage, startY, lastY, cellSize);
 
                 return;
             }
@@ -496,7 +496,7 @@ namespace LorneTro.Typographics.Builder
                 // The block size is the inclusive level count, capped at the number of configured
                 // level slots. For example, levels 3..12 give 10, which becomes 8 if only 8 slots
                 // exist.
-                var blockSize = (end - startLevel + 1);
+                var blockSize = end > 0 ? (end - startLevel + 1) : levelElement.Count;
                 if (blockSize > levelElement.Count)
                     blockSize = levelElement.Count;
 
@@ -529,7 +529,7 @@ namespace LorneTro.Typographics.Builder
 
                     // When fewer than a full block of levels remain, only the remainder is
                     // requested. Landscape layouts ask for one more level.
-                    if (end - group.End < blockSize)
+                    if (end > 0 && end - group.End < blockSize)
                     {
                         int remainder = end - group.End;
                         if (remainder < blockSize && outline.IsLandscape)
@@ -547,7 +547,7 @@ namespace LorneTro.Typographics.Builder
                     // laid out.
                     pageBuilder.FillLastPageGridLines();
                 }
-                return null;
+                return pages;
             }
             catch (Exception ex) { throw ex; }
 
