@@ -76,7 +76,7 @@ namespace LorneTro.Typographics.Builder {
                 var members = Context.Options.Ancestors;
                 var all_end_level = Context.Options.EndLevel;
                 var all_start_level = Context.Options.StartLevel;
-                var all_levels = all_end_level - all_start_level + 1;
+                var all_levels = all_end_level > 0 ? all_end_level - all_start_level + 1 : levelElement.Count;
                 // The generations per group are capped by the number of level cells one page
                 // provides.
                 if (all_levels > levelElement.Count) {
@@ -159,7 +159,7 @@ namespace LorneTro.Typographics.Builder {
                     // Near the end level the next group is shortened to the generations that
                     // remain, so the last group never runs past EndLevel; landscape takes one
                     // extra generation.
-                    if ((all_end_level - group.End) < all_levels) {
+                    if (all_end_level > 0 && (all_end_level - group.End) < all_levels) {
                         var n = all_end_level - group.End;
                         if (n < all_levels && IsLandscape) {
                             n++;

@@ -546,7 +546,7 @@ namespace LorneTro.Typographics.Builder
                 int length = end - start + 1;
                 // Clamps the first group so it never spans more levels than the requested range.
                 // Example: levels 3 to 4 with a count of 5 gives a length of 2.
-                if (length < levelCount)
+                if (end > 0 && length < levelCount)
                 {
                     levelCount = length;
                 }
@@ -603,7 +603,7 @@ namespace LorneTro.Typographics.Builder
                     // Shrinks the last group to the remaining levels. Example: end 10, a group
                     // ending at 8 and a count of 5 leave 2 levels, so the next group is 9–10.
                     int late = end - group.End;
-                    if( levelCount> late )
+                    if( end > 0 && levelCount> late )
                     {
                         levelCount = late;
                     }

@@ -164,7 +164,7 @@ namespace LorneTro.Typographics.Builder
                 var end = this.Context.Options.EndLevel;
                 var level = this.Context.Options.StartLevel;
                 var levelElement = this.Element.Level;
-                var block = end - level + 1;
+                var block = end > 0 ? end - level + 1 : levelElement.Count;
                 // A block is at most as many generations as the level element allows. Example:
                 // levels 1 to 10 with Count 4 give blocks of 4.
                 if (block > levelElement.Count) block = levelElement.Count;
@@ -217,7 +217,7 @@ namespace LorneTro.Typographics.Builder
                     }
                     // The last partial block shrinks to the remaining generations. Landscape takes
                     // one more, matching the one-generation offset used in details.
-                    if (end - group.End < block)
+                    if (end > 0 && end - group.End < block)
                     {
                         int num = end - group.End;
                         if (num < block && this.IsLandscape)
