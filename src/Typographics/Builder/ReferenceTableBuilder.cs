@@ -93,7 +93,7 @@ namespace LorneTro.Typographics.Builder
         {
             // Each call starts over with a fresh page list and cell provider.
             Initialize();
-            var filter = (IMemberFilter)null;
+            var filter = this.memberFilter;
             var ancestors = context.Options.Ancestors;
             var memberByLevel = new MemberByLevel(context.Options.StartLevel, ancestors);
             this.start = memberByLevel.Level;

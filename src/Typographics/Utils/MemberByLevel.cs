@@ -41,9 +41,9 @@ namespace LorneTro.Typographics.Utils
 					if ((options.Value & 2) != 0 && isHideFromOutline)
 						continue;
 				}
-				// A member is kept when the filter is null or its Execute returns false, which is
-				// the opposite sense from MemberGroup, where true keeps the member.
-				var children = member.Children.Where(x => filter == null || !filter.Execute(x)).OrderBy(x => x.Ordinal).ToArray();
+				// A member is kept when the filter is null or its Execute returns true, as in
+				// MemberGroup.
+				var children = member.Children.Where(x => filter == null || filter.Execute(x)).OrderBy(x => x.Ordinal).ToArray();
 				col.AddRange(children);
 			}
 			// An empty input yields an empty next level with Level still incremented.
