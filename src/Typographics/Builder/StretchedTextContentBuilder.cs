@@ -141,11 +141,11 @@ namespace LorneTro.Typographics.Builder
 
             if (this.isVertical)
             {
-                scaleY = this.bounds.Height / textMetrics.Height;
+                scaleY = (this.bounds.Height - Math.Max(this.indent, 0)) / textMetrics.Height;
             }
             else
             {
-                scaleX = this.bounds.Width / textMetrics.Width;
+                scaleX = (this.bounds.Width - Math.Max(this.indent, 0)) / textMetrics.Width;
             }
 
             StretchedTextContent content = new StretchedTextContent();
