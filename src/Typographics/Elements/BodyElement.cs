@@ -251,7 +251,7 @@ namespace LorneTro.Typographics.Elements
             linePosition = element.GetEnum<BodyLinePosition>("LinePosition", BodyLinePosition.PerRow);
             lineSpacing = element.GetDouble("LineSpacing", 1.5);
             // The indents are read with no given default, which matches WriteXml leaving them out
-            // when they are zero or below.
+            // when they are zero.
             indentBefore = element.GetDouble("IndentBefore");
             indentAfter = element.GetDouble("IndentAfter");
             toTranditional = element.GetBoolean("ToTranditional");
@@ -293,10 +293,10 @@ namespace LorneTro.Typographics.Elements
             // does not accept attributes after element content.
             if (writer == null) throw new ArgumentNullException("writer");
 
-            // Indents are written only when positive, so zero and negative values are left out; on
+            // Indents are written only when nonzero, so zero values are left out; on
             // reload they read back with GetDouble's default.
-            if (indentBefore > 0) writer.WriteAttributeString("IndentBefore", indentBefore.ToString());
-            if (indentAfter > 0) writer.WriteAttributeString("IndentAfter", indentAfter.ToString());
+            if (indentBefore != 0) writer.WriteAttributeString("IndentBefore", indentBefore.ToString());
+            if (indentAfter != 0) writer.WriteAttributeString("IndentAfter", indentAfter.ToString());
             writer.WriteAttributeString("LineSpacing", lineSpacing.ToString());
             writer.WriteAttributeString("LinePosition", linePosition.ToString());
             writer.WriteAttributeString("IsInvertCharMo", IsInvertCharMo.ToString());
