@@ -101,9 +101,8 @@ namespace LorneTro.Typographics.Elements
             {
                 background = Colors.Transparent;
             }
-            // Because background is always set to a value just above, this always makes
-            // hasBackground true after a load, even when the attribute is absent.
-            hasBackground = background != null;
+            // The flag follows whether the Background attribute was present and non-empty.
+            hasBackground = !string.IsNullOrEmpty(backgroundString);
 
             // Border sides are matched by child element name; missing sides keep their current
             // settings.
