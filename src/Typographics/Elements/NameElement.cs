@@ -314,7 +314,11 @@ namespace LorneTro.Typographics.Elements
             this.font.ReadXml(element);
 
             // Children are matched by local name; unknown names are skipped, and a child that is
-            // absent leaves that element with its current values.
+            // absent leaves that element with its current values, except that an absent index is
+            // disabled, since indexes are saved only when enabled.
+            this.index.IsEnabled = false;
+            this.prevIndex.IsEnabled = false;
+            this.nextIndex.IsEnabled = false;
             var xElements = element.Elements();
             var localName = null as string;
             foreach (var xElement in xElements)
@@ -377,8 +381,7 @@ namespace LorneTro.Typographics.Elements
             this.line.WriteXml(writer);
             writer.WriteEndElement();
 
-            // An index is saved only when enabled. On load a missing Index keeps whatever the
-            // object already held, so a disabled index is not reset by ReadXml.
+            // An index is saved only when enabled. On load a missing Index is disabled by ReadXml.
             if (this.index.IsEnabled)
             {
                 writer.WriteStartElement("Index");
