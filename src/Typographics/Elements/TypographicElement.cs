@@ -417,9 +417,9 @@ namespace LorneTro.Typographics.Elements
         {
             this.version = element.GetInt32("Version", 0);
             this.layout = element.GetEnum<TypographicLayout>("Layout", TypographicLayout.LeftOrRight);
-            // When the attribute is absent this leaves paperKind null. WriteXml calls ToString on
-            // it.
-            this.paperKind = element.GetString("PaperKind", null);
+            // When the attribute is absent this keeps the current paperKind. WriteXml calls
+            // ToString on it.
+            this.paperKind = element.GetString("PaperKind", this.paperKind);
             this.Width = element.GetDouble("Width", 0);
             this.Height = element.GetDouble("Height", 0);
             this.IsLeftOpen = element.GetBoolean("IsLeftOpen", false);
