@@ -26,7 +26,7 @@ namespace LorneTro.Typographics.Features
             {
                 new KeyValuePair<string, object>("索引表", ArtifectType.ReferenceTable),
                 new KeyValuePair<string, object>("纲", ArtifectType.Outline),
-                new KeyValuePair<string, object>("目", ArtifectType.Statistics),
+                new KeyValuePair<string, object>("目", ArtifectType.Details),
                 new KeyValuePair<string, object>("统计", ArtifectType.Statistics)
             });
         }
@@ -75,7 +75,7 @@ namespace LorneTro.Typographics.Features
             // type.
             options.Add(new KeyValuePair<string, object>("左/右", TypographicLayout.LeftOrRight));
             options.Add(new KeyValuePair<string, object>("中间", TypographicLayout.Middle));
-            options.Add(new KeyValuePair<string, object>("上/下", TypographicLayout.LeftOrRight));
+            options.Add(new KeyValuePair<string, object>("上/下", TypographicLayout.TopOrBottom));
         }
 
         public override void Apply(TypographicElement model, object value)
