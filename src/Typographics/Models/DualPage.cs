@@ -30,6 +30,16 @@ namespace LorneTro.Typographics.Models
         {
             this.first = first;
             this.last = last;
+
+            if (this.first != null)
+            {
+                this.first.Parent = this;
+            }
+
+            if (this.last != null)
+            {
+                this.last.Parent = this;
+            }
         }
 
         /// <summary>
@@ -38,8 +48,8 @@ namespace LorneTro.Typographics.Models
         public virtual Page First
         {
             get { return first; }
-            // The setters link the child to this page as its Parent, but the constructor assigns
-            // the fields directly and leaves Parent unset.
+            // The setters link the child to this page as its Parent, and so does the
+            // constructor.
             internal set
             {
                 this.first = value;
