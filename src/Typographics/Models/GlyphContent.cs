@@ -58,7 +58,12 @@ namespace LorneTro.Typographics.Models
         public virtual char Glyph
         {
             get { return glyph; }
-            set { glyph = value; }
+            set
+            {
+                glyph = value;
+                var emSize = (anchor == GlyphAnchor.Top || anchor == GlyphAnchor.Bottom) ? bounds.Width : bounds.Height;
+                this.formattedText = new FormattedText(this.glyph.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, emSize, null);
+            }
         }
 
         /// <summary>
@@ -139,7 +144,7 @@ namespace LorneTro.Typographics.Models
 
         /// <summary>
         /// This returns the distance from the top of the line box to the top of the glyph outline,
-        /// or 0 when the glyph typeface is not found. It also leaves a brush set on the shared
+        /// or 0 when the glyph typeface or the glyph is not found. It also leaves a brush set on the shared
         /// FormattedText.
         /// </summary>
         public virtual double GetOffset()
@@ -148,11 +153,11 @@ namespace LorneTro.Typographics.Models
             double extraHeight = 0;
             this.formattedText.SetForegroundBrush(new SolidColorBrush(color));
 
-            if (typeface.TryGetGlyphTypeface(out glyphTypeface))
+            ushort glyphIndex;
+            if (typeface.TryGetGlyphTypeface(out glyphTypeface) && glyphTypeface.CharacterToGlyphMap.TryGetValue(glyph, out glyphIndex))
             {
-                // The lookup throws KeyNotFoundException if the font has no mapping for the glyph.
-                var glyphIndex = glyphTypeface.CharacterToGlyphMap[glyph];
-                var outline = glyphTypeface.GetGlyphOutline(glyphIndex, bounds.Height, bounds.Height).Bounds;
+                var emSize = (anchor == GlyphAnchor.Top || anchor == GlyphAnchor.Bottom) ? bounds.Width : bounds.Height;
+                var outline = glyphTypeface.GetGlyphOutline(glyphIndex, emSize, emSize).Bounds;
                 extraHeight = outline.Top + this.formattedText.Baseline;
             }
 
@@ -185,9 +190,9 @@ namespace LorneTro.Typographics.Models
             this.formattedText.SetForegroundBrush(new SolidColorBrush(color));
 
             // extraHeight is computed here but not used in the drawing below.
-            if (typeface.TryGetGlyphTypeface(out glyphTypeface))
+            ushort glyphIndex;
+            if (typeface.TryGetGlyphTypeface(out glyphTypeface) && glyphTypeface.CharacterToGlyphMap.TryGetValue(glyph, out glyphIndex))
             {
-                var glyphIndex = glyphTypeface.CharacterToGlyphMap[glyph];
                 var outline = glyphTypeface.GetGlyphOutline(glyphIndex, bounds.Height, bounds.Height).Bounds;
                 extraHeight = outline.Top + this.formattedText.Baseline;
             }
@@ -208,9 +213,9 @@ namespace LorneTro.Typographics.Models
                     drawingContext.Pop();
                     break;
                 case GlyphAnchor.Right:
-                    // Right also shifts by OverhangAfter (usually negative) so the ink lines up
+                    // Right applies the same ink correction as Left so the ink lines up
                     // with the right edge that was kept.
-                    x = this.bounds.X + this.formattedText.OverhangAfter;
+                    x = this.bounds.X - (this.formattedText.Height + this.formattedText.OverhangAfter - this.formattedText.Extent);
                     var y = this.bounds.Top;
                     drawingContext.PushTransform(new TranslateTransform(x, y + this.formattedText.Width));
                     drawingContext.PushTransform(new RotateTransform(-90));
