@@ -201,14 +201,14 @@ namespace LorneTro.Typographics.Models
 
                     break;
                 case ReferenceIndexOptions.Details:
-                    if (!hideDetailsIndex)
+                    if (!hideDetailsIndex && !String.IsNullOrEmpty(detailsRef))
                     {
                         rect = new Rect(bounds.Right - detailsRefSize, bounds.Top, detailsRefSize, bounds.Height);
                         DrawGlyph(drawingContext, detailsRef, this.element.DetailsIndex, ref rect);
                     }
                     break;
                 case ReferenceIndexOptions.Outline:
-                    if (!hideOutlineIndex)
+                    if (!hideOutlineIndex && !String.IsNullOrEmpty(outlineRef))
                     {
                         rect = new Rect(bounds.Right - outlineRefSize, bounds.Top, outlineRefSize, bounds.Height);
                         DrawGlyph(drawingContext, outlineRef, this.element.OutlineIndex, ref rect);
