@@ -63,6 +63,12 @@ namespace LorneTro.Typographics.Models
             // Translate first and then scale, so Location is not scaled but the laid-out text from
             // origin (0,0) is. For example, ScaleX 0.5 halves glyph widths and leaves the start
             // point where it is.
+            if (this.TextMetrics == null)
+            {
+                base.Render(drawingContext);
+                return;
+            }
+
             drawingContext.PushTransform(new TranslateTransform(this.Location.X, this.Location.Y));
             drawingContext.PushTransform(new ScaleTransform(this.scaleX, this.scaleY));
 

@@ -167,6 +167,12 @@ namespace LorneTro.Typographics.Renderers
         /// </summary>
         public void Render(StretchedTextContent content)
         {
+            if (content.TextMetrics == null)
+            {
+                Render((TextContent)content);
+                return;
+            }
+
             FontElement fontElement = content.Font;
             Font font = GetFont(fontElement);
             SolidBrush brush = new SolidBrush(ColorFrom(fontElement.Foreground));
