@@ -33,6 +33,8 @@ namespace LorneTro.Typographics.Models
 
         public TextRow(double x, double y, double width, double height)
         {
+            this.x = x;
+            this.y = y;
             this.width = width;
             this.height = height;
             this.position = 0;
