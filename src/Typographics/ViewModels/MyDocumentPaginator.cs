@@ -50,8 +50,8 @@ namespace LorneTro.Typographics.ViewModels
         {
             var visual = new DrawingVisual();
             var context = visual.RenderOpen();
-            // pageNumber is taken as 1-based here, so 1 maps to Pages[0] and 0 would fail.
-            document.Pages[pageNumber - 1].Render(context);
+            // pageNumber is zero-based, so 0 maps to Pages[0].
+            document.Pages[pageNumber].Render(context);
             context.Close();
             return new DocumentPage(visual, size, new System.Windows.Rect(size), new System.Windows.Rect(size));
         }
