@@ -423,31 +423,31 @@ namespace LorneTro.Utils
             /// <returns></returns>
             private string Eval(Match m)
             {
-                // isDead reflects only the last match, and it is true only when that match begins
-                // with "d".
-                isDead = m.Value.StartsWith("d");
+                // isDead is set when the whole text contains a death word and at least one era
+                // date matches.
+                isDead = deadRegex.IsMatch(m.Result("$_"));
 
                 var index = m.Value.IndexOf('(');
                 if (index > 0)
                 {
-                    // Assumes a two-character prefix before the era name; the prefix is copied
-                    // back unchanged into the result.
-                    var substring = m.Value.Substring(2, index - 2);
+                    // The text before the parenthesis, starting with the era name, is the era
+                    // year used for the lookup.
+                    var substring = m.Value.Substring(0, index);
                     var annal = table.GetAnnal(substring);
                     if (annal != null)
                     {
                         var year = annal.公元;
-                        return m.Value.Substring(0, 2) + string.Format("{0}({1}){2}", substring, year, annal.干支);
+                        return string.Format("{0}({1}){2}", substring, year, annal.干支);
                     }
                 }
                 else
                 {
-                    var substring = m.Value.Substring(2);
+                    var substring = m.Value;
                     var annal = table.GetAnnal(substring);
                     if (annal != null)
                     {
                         var year = annal.公元;
-                        return m.Value.Substring(0, 2) + string.Format("{0}({1}){2}", substring, year, annal.干支);
+                        return string.Format("{0}({1}){2}", substring, year, annal.干支);
                     }
                 }
 
