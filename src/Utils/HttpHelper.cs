@@ -43,7 +43,7 @@ namespace LorneTro.Utils
             using (var client = new WebClient())
             {
                 // Posts with an empty body.
-                var result = client.UploadData(url, "POST", null);
+                var result = client.UploadData(url, "POST", new byte[0]);
                 return Encoding.UTF8.GetString(result);
             }
         }
