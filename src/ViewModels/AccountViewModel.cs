@@ -38,6 +38,7 @@ namespace LorneTro.ViewModels
 
             SearchCommand = new RelayCommand(x =>
             {
+                this.page = 1;
                 this.Reload();
             }, x =>
             {
