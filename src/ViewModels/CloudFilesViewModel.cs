@@ -41,6 +41,7 @@ namespace LorneTro.ViewModels
 
             SearchCommand = new RelayCommand(x =>
             {
+                this.Page = 1;
                 this.Reload();
             }, x =>
             {
