@@ -125,9 +125,17 @@ namespace LorneTro.ViewModels
 
         private void HandleCellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            // Runs when the edit ends, so items[index] may still hold the value from before the
-            // edit is committed.
+            // Runs when the edit ends, before the edited value is committed, so the renumbering
+            // is queued to run after the commit.
             var index = e.Row.GetIndex();
+            dialog.Dispatcher.BeginInvoke(new Action(() => RenumberBelow(index)));
+        }
+
+        private void RenumberBelow(int index)
+        {
+            if (index < 0 || index >= items.Count) {
+                return;
+            }
             var begin = items[index].HangNo;
             // Editing a row's HangNo renumbers every row below it on the current page
             // consecutively. Example: row 2 set to 7 gives rows 3, 4, 5 the values 8, 9, 10. A
