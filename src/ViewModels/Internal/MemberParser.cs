@@ -179,6 +179,9 @@ namespace LorneTro.ViewModels.Internal
                 }
                 else if (BracketStart == c)
                 {
+                    var pending = text.Substring(segIndex, index - segIndex).Trim(' ', '\r', '\t', '\n');
+                    if (pending.Length > 0)
+                        tokens.Add(tokens.Count > 0 ? this.CreateToken(pending, tokens) : new PuMingToken(pending));
                     index++;
                     var max = this.ReadToBracketEnd(text, index);
                     var seg = text.Substring(index, max - index);
