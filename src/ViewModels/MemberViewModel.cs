@@ -163,7 +163,7 @@ public class MemberViewModel : PersonViewModel
     {
         Init(member);
         BranchTitle = member.BranchTitle;
-        childSuffix = member.ChildSuffix;
+        ChildSuffix = member.ChildSuffix;
         HangName = member.HangName;
         HangNo = member.HangNo;
         Pendant = member.Pendant.HasValue ? (char?)member.Pendant.GetValueOrDefault() : null;
