@@ -54,6 +54,7 @@ namespace LorneTro.ViewModels
             this.allowCancel = allowCancel;
             CancelCommand = new Command(() =>
             {
+                this.isCancelled = true;
                 this.cancellationTokenSource.Cancel();
             }, () => this.allowCancel && !this.cancellationTokenSource.IsCancellationRequested);
         }
@@ -156,6 +157,7 @@ namespace LorneTro.ViewModels
         {
             private readonly ProgressMonitor parent;
             private string taskName;
+            private double progress;
 
             /// <inheritdoc />
             public SubTask(ProgressMonitor parent)
@@ -170,7 +172,20 @@ namespace LorneTro.ViewModels
             /// <summary>
             /// 进度
             /// </summary>
-            public double Progress { get; set; }
+            public double Progress
+            {
+                get => progress;
+                set
+                {
+                    if (progress == value)
+                    {
+                        return;
+                    }
+
+                    progress = value;
+                    parent.controller.Invoke(() => OnPropertyChanged(nameof(Progress)));
+                }
+            }
 
             /// <summary>
             /// 任务名
