@@ -172,8 +172,10 @@ namespace LorneTro.ViewModels
                         return this.service.GetCities(provinceId.Value);
                     }).ContinueWith((task) =>
                     {
-                        // task.Result rethrows a service failure inside the continuation, so
-                        // IsLoading stays true and submit remains disabled.
+                        // A service failure is shown to the user and clears IsLoading before
+                        // task.Result is read.
+                        if (ReportFailure(task))
+                            return;
                         IEnumerable<City> items = task.Result;
                         dialog.Dispatcher.Invoke(new Action(() => 
                         {
@@ -222,6 +224,8 @@ namespace LorneTro.ViewModels
                         return this.service.GetAreas(cityId.Value);
                     }).ContinueWith((task) =>
                     {
+                        if (ReportFailure(task))
+                            return;
                         IEnumerable<Area> items = task.Result;
                         dialog.Dispatcher.Invoke(new Action(() => 
                         {
@@ -264,6 +268,8 @@ namespace LorneTro.ViewModels
                         return this.service.GetStreets(areaId.Value);
                     }).ContinueWith((task) =>
                     {
+                        if (ReportFailure(task))
+                            return;
                         IEnumerable<Street> items = task.Result;
                         dialog.Dispatcher.Invoke(new Action(() => 
                         {
@@ -297,6 +303,17 @@ namespace LorneTro.ViewModels
                     PropertyChanged(this, new PropertyChangedEventArgs(nameof(StreetId)));
             }
         }
+        private bool ReportFailure(Task task)
+        {
+            if (!task.IsFaulted)
+                return false;
+            dialog.Dispatcher.Invoke(new Action(() =>
+            {
+                IsLoading = false;
+                Platform.Error(this.dialog, task.Exception.GetBaseException().Message);
+            }));
+            return true;
+        }
         private void RegisterAction()
         {
             
@@ -313,6 +330,8 @@ namespace LorneTro.ViewModels
                 return this.service.GetProvinces();
             }).ContinueWith((task) => 
             {
+                if (ReportFailure(task))
+                    return;
                 IEnumerable<Province> items = task.Result;
                 dialog.Dispatcher.Invoke(new Action(() => 
                 {
