@@ -69,7 +69,12 @@ namespace LorneTro.ViewModels
                 }
             }, null);
 
-            ExecuteCommand = new Command(Execute, () => !isBusy);
+            ExecuteCommand = new Command(() => {
+                if (!isBusy) {
+                    Page = 1;
+                }
+                Execute();
+            }, () => !isBusy);
             CloseCommand = new Command(() => dialog.Close(), null);
 
             UpCommand = new Command(() => {

@@ -89,7 +89,15 @@ namespace LorneTro.ViewModels {
 				},
 				null
 			);
-			ExecuteCommand = new Command(Execute, () => !isBusy);
+			ExecuteCommand = new Command(
+				() => {
+					if(!isBusy) {
+						Page = 1;
+					}
+					Execute();
+				},
+				() => !isBusy
+			);
 			CloseCommand = new Command(() => dialog.Close());
 		}
 
