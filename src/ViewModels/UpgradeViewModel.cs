@@ -106,7 +106,7 @@ namespace LorneTro.ViewModels
                 using (GenealogyDb.UpgradeFrom(tempTarget, this.sourceFileName, this))
                 {
                 }
-                File.Move(tempTarget, this.destFileName);
+                File.Move(tempTarget, this.destFileName, true);
                 isCompleted = true;
             }, this.cancellationTokenSource.Token).ContinueWith(task =>
             {
