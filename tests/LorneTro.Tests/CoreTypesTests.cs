@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using LorneTro.Data;
 using LorneTro.Utils;
+using LorneTro.ViewModels.Internal;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -152,6 +153,20 @@ namespace LorneTro.Tests
             {
                 File.Delete(fileName);
             }
+        }
+
+        // The insert buttons put 【简介:】 at the caret, with no comma before it.
+        [Fact]
+        public void QuickInputKeepsTextWrittenRightBeforeABlock()
+        {
+            var tokens = MemberParser.Create()
+                .SetSpouseshipNames(new Dictionary<int, string> { { 1, "娶" } })
+                .SetRelationshipNames(new Dictionary<int, string> { { 1, "继" } })
+                .Parse("张三，生于甲子【简介:好人】");
+            Assert.Collection(tokens,
+                t => Assert.Equal("张三", Assert.IsType<PuMingToken>(t).Text),
+                t => Assert.IsType<BirthDateToken>(t),
+                t => Assert.Equal("好人", Assert.IsType<DescriptionToken>(t).Text));
         }
     }
 }
