@@ -100,8 +100,8 @@ namespace LorneTro.Utils
                         stringBuilder.Append(keyValuePair.Key + "=" + str);
                     }
                 }
-                var nvc = stringBuilder.ToString();
-                var byteArray = Encoding.UTF8.GetBytes(nvc);
+                var body = stringBuilder.ToString();
+                var byteArray = Encoding.UTF8.GetBytes(body);
                 // The form-encoded body is labelled text/html, so the server must accept that
                 // content type.
                 client.Headers.Add("Content-Type", "text/html;charset=utf-8");
@@ -120,15 +120,15 @@ namespace LorneTro.Utils
         {
             using (var client = new WebClient())
             {
-                var nvc = JsonConvert.SerializeObject(data);
-                var byteArray = Encoding.UTF8.GetBytes(nvc);
+                var text = JsonConvert.SerializeObject(data);
+                var byteArray = Encoding.UTF8.GetBytes(text);
                 client.Headers.Add("Content-Type", "application/json");
                 // This adds a custom header named "ContentLength"; WebClient sets the real
                 // Content-Length itself.
                 client.Headers.Add("ContentLength", byteArray.Length.ToString());
                 var result = client.UploadData(url, "POST", byteArray);
-                nvc = Encoding.UTF8.GetString(result);
-                return nvc;
+                text = Encoding.UTF8.GetString(result);
+                return text;
             }
         }
 
