@@ -433,9 +433,8 @@ public class MemberViewModel : PersonViewModel
         var array = Enumerable.OrderBy (Enumerable.GroupBy (Enumerable.Where (list, x => x.Gender == Models.Gender.Male || !x.Gender.HasValue), x => x.Relationship), x => x.Key).ToArray ();
         var array2 = Enumerable.OrderBy (Enumerable.GroupBy (Enumerable.Where (list, x => x.Gender == Models.Gender.Female), x => x.Relationship), x => x.Key).ToArray ();
         if (array.Length != 0) {
-            var array3 = array;
-            for (var i = 0; i < array3.Length; i++) {
-                var group = array3[i];
+            for (var i = 0; i < array.Length; i++) {
+                var group = array[i];
                 // Key 0 writes the count through StringUtility.FromNumeric, followed by the names
                 // joined with "/". Other keys write the resolver's label and no count. The
                 // resolver must be non-null here.
@@ -454,9 +453,8 @@ public class MemberViewModel : PersonViewModel
             }
         }
         if (array2.Length != 0) {
-            var array4 = array2;
-            for (var i = 0; i < array4.Length; i++) {
-                var group2 = array4[i];
+            for (var i = 0; i < array2.Length; i++) {
+                var group2 = array2[i];
                 // This mirrors the son branch, using "女" for daughters. Only children explicitly
                 // marked Female appear here.
                 if (group2.Key == 0) {
