@@ -53,12 +53,12 @@ public class MemberViewModel : PersonViewModel
     {
         try
         {
-            var array = new List<DictionaryItem<char?>>();
-            array.Add(new DictionaryItem<char?> { Name = "==选择特吊坠==", Value = null });
+            var pendants = new List<DictionaryItem<char?>>();
+            pendants.Add(new DictionaryItem<char?> { Name = "==选择特吊坠==", Value = null });
             foreach (var val in FontUtility.GetMemberPendants()) {
-                array.Add(new DictionaryItem<char?>(string.Empty, val));
+                pendants.Add(new DictionaryItem<char?>(string.Empty, val));
             }
-            pendantSource = array;
+            pendantSource = pendants;
         }
         catch (Exception exception) {
             throw new Exception("MemberViewModel initialize failed.", exception);
@@ -395,15 +395,15 @@ public class MemberViewModel : PersonViewModel
             stringBuilder.Append("，");
             stringBuilder.Append(Name);
         }
-        var formattedValue = BirthDate.GetFormattedValue ();
-        if (!string.IsNullOrEmpty (formattedValue)) {
+        var birthDateText = BirthDate.GetFormattedValue ();
+        if (!string.IsNullOrEmpty (birthDateText)) {
             stringBuilder.Append("，生于");
-            stringBuilder.Append(formattedValue);
+            stringBuilder.Append(birthDateText);
         }
-        var formattedValue2 = DeathDate.GetFormattedValue();
-        if (!string.IsNullOrEmpty (formattedValue2)) {
+        var deathDateText = DeathDate.GetFormattedValue();
+        if (!string.IsNullOrEmpty (deathDateText)) {
             stringBuilder.Append("，殁于");
-            stringBuilder.Append(formattedValue2);
+            stringBuilder.Append(deathDateText);
         }
         if (!string.IsNullOrEmpty(Description)) {
             stringBuilder.Append("，【简介：");
@@ -430,44 +430,44 @@ public class MemberViewModel : PersonViewModel
         var list = Enumerable.OrderBy (Enumerable.Where (member.Children, x => !x.MotherId.HasValue), x => x.Ordinal).ToList ();
         // Sons include children whose gender is unset. Groups are sorted by relationship key, so
         // key 0 (born children) comes first.
-        var array = Enumerable.OrderBy (Enumerable.GroupBy (Enumerable.Where (list, x => x.Gender == Models.Gender.Male || !x.Gender.HasValue), x => x.Relationship), x => x.Key).ToArray ();
-        var array2 = Enumerable.OrderBy (Enumerable.GroupBy (Enumerable.Where (list, x => x.Gender == Models.Gender.Female), x => x.Relationship), x => x.Key).ToArray ();
-        if (array.Length != 0) {
-            for (var i = 0; i < array.Length; i++) {
-                var group = array[i];
+        var sonGroups = Enumerable.OrderBy (Enumerable.GroupBy (Enumerable.Where (list, x => x.Gender == Models.Gender.Male || !x.Gender.HasValue), x => x.Relationship), x => x.Key).ToArray ();
+        var daughterGroups = Enumerable.OrderBy (Enumerable.GroupBy (Enumerable.Where (list, x => x.Gender == Models.Gender.Female), x => x.Relationship), x => x.Key).ToArray ();
+        if (sonGroups.Length != 0) {
+            for (var i = 0; i < sonGroups.Length; i++) {
+                var group = sonGroups[i];
                 // Key 0 writes the count through StringUtility.FromNumeric, followed by the names
                 // joined with "/". Other keys write the resolver's label and no count. The
                 // resolver must be non-null here.
                 if (group.Key == 0) {
                     stringBuilder.Append("，生子");
                     stringBuilder.Append(StringUtility.FromNumeric(group.Count()));
-                    var value = Enumerable.ToArray (Enumerable.Select (group, x => x.PuMing));
-                    stringBuilder.Append(string.Join("/", value));
+                    var names = Enumerable.ToArray (Enumerable.Select (group, x => x.PuMing));
+                    stringBuilder.Append(string.Join("/", names));
                 } else {
                     stringBuilder.Append("，");
                     stringBuilder.Append(relationshipResolver(group.Key));
                     stringBuilder.Append("子");
-                    var value = Enumerable.ToArray (Enumerable.Select (group, x => x.PuMing));
-                    stringBuilder.Append(string.Join("/", value));
+                    var names = Enumerable.ToArray (Enumerable.Select (group, x => x.PuMing));
+                    stringBuilder.Append(string.Join("/", names));
                 }
             }
         }
-        if (array2.Length != 0) {
-            for (var i = 0; i < array2.Length; i++) {
-                var group2 = array2[i];
+        if (daughterGroups.Length != 0) {
+            for (var i = 0; i < daughterGroups.Length; i++) {
+                var group = daughterGroups[i];
                 // This mirrors the son branch, using "女" for daughters. Only children explicitly
                 // marked Female appear here.
-                if (group2.Key == 0) {
+                if (group.Key == 0) {
                     stringBuilder.Append("，生女");
-                    stringBuilder.Append(StringUtility.FromNumeric(group2.Count()));
-                    var value2 = Enumerable.ToArray(Enumerable.Select (group2, x => x.PuMing));
-                    stringBuilder.Append(string.Join("/", value2));
+                    stringBuilder.Append(StringUtility.FromNumeric(group.Count()));
+                    var names = Enumerable.ToArray(Enumerable.Select (group, x => x.PuMing));
+                    stringBuilder.Append(string.Join("/", names));
                 } else {
                     stringBuilder.Append("，");
-                    stringBuilder.Append(relationshipResolver(group2.Key));
+                    stringBuilder.Append(relationshipResolver(group.Key));
                     stringBuilder.Append("女");
-                    var value = Enumerable.ToArray(Enumerable.Select(group2, x => x.PuMing));
-                    stringBuilder.Append(string.Join("/", value));
+                    var names = Enumerable.ToArray(Enumerable.Select(group, x => x.PuMing));
+                    stringBuilder.Append(string.Join("/", names));
                 }
             }
         }
