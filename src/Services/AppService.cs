@@ -134,10 +134,10 @@ namespace LorneTro.Services
         public void DeleteFile(int fileId)
         {
             string url = BaseURI + "/www/user/del_ymzp_file";
-            var foo = new Dictionary<string, string>();
-            foo.Add("uid", Platform.User?.UserId.ToString());
-            foo.Add("id", fileId.ToString());
-            var result = this.http.Post<StatusResult>(url, foo);
+            var args = new Dictionary<string, string>();
+            args.Add("uid", Platform.User?.UserId.ToString());
+            args.Add("id", fileId.ToString());
+            var result = this.http.Post<StatusResult>(url, args);
             if (result.Code != 200)
             {
                 throw new Exception(result.Message);
@@ -172,16 +172,16 @@ namespace LorneTro.Services
 
             // 提交后台完成保存
             urlFile = BaseURI + "/www/user/ymzp";
-            var foo = new Dictionary<string, string>();
-            foo.Add("uid", Platform.User?.UserId.ToString());
-            foo.Add("file_name", Path.GetFileNameWithoutExtension(fileName) + ".zip");
-            foo.Add("file_size", fileLength.ToString());
-            foo.Add("version", ThisAssembly.AssemblyVersion);
-            foo.Add("file_path", filePath);
-            var resp1 = this.http.Post<StatusResult>(urlFile, foo);
-            if (resp1.Code != 200)
+            var args = new Dictionary<string, string>();
+            args.Add("uid", Platform.User?.UserId.ToString());
+            args.Add("file_name", Path.GetFileNameWithoutExtension(fileName) + ".zip");
+            args.Add("file_size", fileLength.ToString());
+            args.Add("version", ThisAssembly.AssemblyVersion);
+            args.Add("file_path", filePath);
+            var saveResult = this.http.Post<StatusResult>(urlFile, args);
+            if (saveResult.Code != 200)
             {
-                throw new Exception(resp1.Message);
+                throw new Exception(saveResult.Message);
             }
         }
 
