@@ -35,8 +35,8 @@ namespace LorneTro.Data
         {
             // Reads the parent's level and its highest child ordinal in one query. The nullable
             // cast makes Max return null for a parent with no children, instead of failing.
-            var result1 = context.Members.Where(x => x.Id == parentId).Select(x => new { x.Level, Ordinal = x.Children.Max(c => (int?)c.Ordinal) }).SingleOrDefault();
-            if (result1 == null)
+            var parentInfo = context.Members.Where(x => x.Id == parentId).Select(x => new { x.Level, Ordinal = x.Children.Max(c => (int?)c.Ordinal) }).SingleOrDefault();
+            if (parentInfo == null)
             {
                 throw new Exception("记录不存在");
             }
@@ -45,11 +45,11 @@ namespace LorneTro.Data
             result.PuMing = puMing;
             result.Gender = Gender.Male;
             // The child is one generation below the parent.
-            result.Level = result1.Level + 1;
+            result.Level = parentInfo.Level + 1;
             result.ParentId = parentId;
             // New child goes after the last sibling; with siblings at ordinals 1, 2 and 5 it gets
             // 6, and a first child gets 1.
-            result.Ordinal = result1.Ordinal.HasValue ? result1.Ordinal.Value + 1 : 1;
+            result.Ordinal = parentInfo.Ordinal.HasValue ? parentInfo.Ordinal.Value + 1 : 1;
             context.Members.Add(result);
             // SaveChanges must run before Id is read, since the database generates the identity.
             context.SaveChanges();
