@@ -21,10 +21,10 @@ namespace LorneTro.Views
     public partial class ShellView : Page
     {
         /// <summary>
-        /// timer rotates the promotional link every 3 seconds; timer2 refreshes the contact line
-        /// every 30 seconds.
+        /// linkTimer rotates the promotional link every 3 seconds; contactInfoTimer refreshes the
+        /// contact line every 30 seconds.
         /// </summary>
-        private Timer timer, timer2;
+        private Timer linkTimer, contactInfoTimer;
         private int activeIndex = -1;
         private ShellViewModel model;
 
@@ -35,14 +35,14 @@ namespace LorneTro.Views
 
             // Created stopped; it starts only once the link list has loaded with at least one
             // entry.
-            this.timer = new Timer(3000);
-            this.timer.Stop();
-            this.timer.Elapsed += HandleTimerElapsed;
+            this.linkTimer = new Timer(3000);
+            this.linkTimer.Stop();
+            this.linkTimer.Elapsed += HandleLinkTimerElapsed;
             this.Unloaded += ShellView_Unloaded;
 
-            this.timer2 = new Timer(30000);
-            this.timer2.Stop();
-            this.timer2.Elapsed += HandleTimerElapsed2;
+            this.contactInfoTimer = new Timer(30000);
+            this.contactInfoTimer.Stop();
+            this.contactInfoTimer.Elapsed += HandleContactInfoTimerElapsed;
         }
 
         /// <summary>
@@ -51,15 +51,15 @@ namespace LorneTro.Views
         /// </summary>
         private void ShellView_Unloaded(object sender, RoutedEventArgs e)
         {
-            this.timer.Close();
-            this.timer2.Close();
+            this.linkTimer.Close();
+            this.contactInfoTimer.Close();
         }
         
         /// <summary>
         /// Runs on a thread-pool thread, so the index wraps here and only the ActiveLink assignment
         /// is marshalled to the UI thread.
         /// </summary>
-        private void HandleTimerElapsed(object sender, ElapsedEventArgs e)
+        private void HandleLinkTimerElapsed(object sender, ElapsedEventArgs e)
         {
             if (this.model.Links.Count > 0)
             {
@@ -77,7 +77,7 @@ namespace LorneTro.Views
             }
         }
 
-        private void HandleTimerElapsed2(object sender, ElapsedEventArgs e)
+        private void HandleContactInfoTimerElapsed(object sender, ElapsedEventArgs e)
         {
             UpdateContactInfo();
         }
@@ -89,7 +89,7 @@ namespace LorneTro.Views
             {
                 // The timer is disabled during the call so a slow request cannot overlap the next
                 // tick; finally re-enables it even on failure.
-                this.timer2.Enabled = false;
+                this.contactInfoTimer.Enabled = false;
                 linkInfo = AppService.Instance.GetLinkInfo(34);
                 if (linkInfo != null)
                 {
@@ -107,7 +107,7 @@ namespace LorneTro.Views
             }
             finally
             {
-                this.timer2.Enabled = true;
+                this.contactInfoTimer.Enabled = true;
             }
         }
 
@@ -118,7 +118,7 @@ namespace LorneTro.Views
             // Default text shown until the first successful fetch replaces it.
             model.ContactInfo = "微信教学群：13900000000";
             // This first call runs on the UI thread and blocks it until GetLinkInfo returns; it
-            // also starts timer2 through its finally block.
+            // also starts contactInfoTimer through its finally block.
             this.UpdateContactInfo();
 
             // 更新链接
@@ -157,7 +157,7 @@ namespace LorneTro.Views
                             activeIndex = 0;
                             model.ActiveLink = model.Links[activeIndex];
 
-                            this.timer.Start();
+                            this.linkTimer.Start();
                         }
                     }));
                 }
