@@ -15,15 +15,15 @@ namespace LorneTro.Utils
 
             if (Num.Length == 1)
             {
-                NumResult = ConvertStrin2(Num);
+                NumResult = ConvertOneDigit(Num);
             }
             else if (Num.Length == 2)
             {
                 // Two-digit input is shifted up by one before conversion, for example "10" becomes
                 // "11" and then "十一", and "19" becomes "20" and then "二十".
                 Num = (int.Parse(Num) + 1).ToString();
-                NumResult = ConvertString(Num);
-                NumResult = Convert2(NumResult);
+                NumResult = ConvertDigits(Num);
+                NumResult = ToTensForm(NumResult);
             }
             return NumResult;
         }
@@ -31,12 +31,12 @@ namespace LorneTro.Utils
         /// Input is the digit-by-digit form, such as "二元" for 20; it removes the zero character and
         /// adds "十", and a leading "一" is dropped so that 11 reads "十一".
         /// </summary>
-        private static String Convert2(String Num)
+        private static String ToTensForm(String Num)
         {
             String NumResult = "";
             String temp = "";
-            String temp1 = Num.Substring(0, 1);
-            if (temp1 != "元")
+            String firstChar = Num.Substring(0, 1);
+            if (firstChar != "元")
             {
                 NumResult = Num.Replace("元", "");
                 if (NumResult.Length == 1)
@@ -49,7 +49,7 @@ namespace LorneTro.Utils
                     temp += NumResult.Substring(1, 1);
                 }
 
-                if (temp1 == "一")
+                if (firstChar == "一")
                 {
                     temp = temp.Substring(1);
                 }
@@ -60,7 +60,7 @@ namespace LorneTro.Utils
             }
             return temp;
         }
-        private static String ConvertStrin2(String Num)
+        private static String ConvertOneDigit(String Num)
         {
 
             String NumResult = "";
@@ -77,7 +77,7 @@ namespace LorneTro.Utils
             }
             return NumResult;
         }
-        private static String ConvertString(String Num)
+        private static String ConvertDigits(String Num)
         {
             String NumResult = "";
             for (int i = 0; i < Num.Length; i++)
