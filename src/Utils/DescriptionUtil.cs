@@ -112,40 +112,40 @@ namespace LorneTro.Utils
         {
             // Ranges overlap, for example late Ming and early Qing, so one Gregorian year can
             // appear under several eras; the era names must stay distinct or map.Add throws.
-            FuncData(1368, 1398, "明朝", "洪武");
-            FuncData(1399, 1402, "明朝", "建文");
-            FuncData(1403, 1424, "明朝", "永乐");
-            FuncData(1425, 1425, "明朝", "洪熙");
-            FuncData(1426, 1435, "明朝", "宣德");
-            FuncData(1436, 1449, "明朝", "正统");
-            FuncData(1450, 1456, "明朝", "景泰");
-            FuncData(1457, 1464, "明朝", "天顺");
-            FuncData(1465, 1487, "明朝", "成化");
-            FuncData(1488, 1505, "明朝", "弘治");
-            FuncData(1506, 1521, "明朝", "正德");
-            FuncData(1522, 1566, "明朝", "嘉靖");
-            FuncData(1567, 1572, "明朝", "隆庆");
-            FuncData(1573, 1619, "明朝", "万历");
-            FuncData(1620, 1620, "明朝", "泰昌");
-            FuncData(1621, 1627, "明朝", "天启");
-            FuncData(1628, 1644, "明朝", "崇祯");
-            FuncData(1616, 1626, "清朝", "天命");
-            FuncData(1627, 1635, "清朝", "天聪");
-            FuncData(1636, 1643, "清朝", "崇德");
-            FuncData(1644, 1661, "清朝", "顺治");
-            FuncData(1662, 1722, "清朝", "康熙");
-            FuncData(1723, 1735, "清朝", "雍正");
-            FuncData(1736, 1795, "清朝", "乾隆");
-            FuncData(1796, 1820, "清朝", "嘉庆");
-            FuncData(1821, 1850, "清朝", "道光");
-            FuncData(1851, 1861, "清朝", "咸丰");
-            FuncData(1862, 1874, "清朝", "同治");
-            FuncData(1875, 1908, "清朝", "光绪");
-            FuncData(1909, 1911, "清朝", "宣统");
-            FuncData(1912, 1948, "民国", "民国");
+            AddEra(1368, 1398, "明朝", "洪武");
+            AddEra(1399, 1402, "明朝", "建文");
+            AddEra(1403, 1424, "明朝", "永乐");
+            AddEra(1425, 1425, "明朝", "洪熙");
+            AddEra(1426, 1435, "明朝", "宣德");
+            AddEra(1436, 1449, "明朝", "正统");
+            AddEra(1450, 1456, "明朝", "景泰");
+            AddEra(1457, 1464, "明朝", "天顺");
+            AddEra(1465, 1487, "明朝", "成化");
+            AddEra(1488, 1505, "明朝", "弘治");
+            AddEra(1506, 1521, "明朝", "正德");
+            AddEra(1522, 1566, "明朝", "嘉靖");
+            AddEra(1567, 1572, "明朝", "隆庆");
+            AddEra(1573, 1619, "明朝", "万历");
+            AddEra(1620, 1620, "明朝", "泰昌");
+            AddEra(1621, 1627, "明朝", "天启");
+            AddEra(1628, 1644, "明朝", "崇祯");
+            AddEra(1616, 1626, "清朝", "天命");
+            AddEra(1627, 1635, "清朝", "天聪");
+            AddEra(1636, 1643, "清朝", "崇德");
+            AddEra(1644, 1661, "清朝", "顺治");
+            AddEra(1662, 1722, "清朝", "康熙");
+            AddEra(1723, 1735, "清朝", "雍正");
+            AddEra(1736, 1795, "清朝", "乾隆");
+            AddEra(1796, 1820, "清朝", "嘉庆");
+            AddEra(1821, 1850, "清朝", "道光");
+            AddEra(1851, 1861, "清朝", "咸丰");
+            AddEra(1862, 1874, "清朝", "同治");
+            AddEra(1875, 1908, "清朝", "光绪");
+            AddEra(1909, 1911, "清朝", "宣统");
+            AddEra(1912, 1948, "民国", "民国");
             // From 1949 the era name is empty, so these years add no regex alternative and are
             // keyed as "公元<year>年".
-            FuncData(1949, 2059, "共和", "");
+            AddEra(1949, 2059, "共和", "");
             instance = this;
         }
         /// <summary>
@@ -155,7 +155,7 @@ namespace LorneTro.Utils
         /// <param name="end"></param>
         /// <param name="chaodai"></param>
         /// <param name="nianhao"></param>
-        private void FuncData(int start, int end, string chaodai, string nianhao)
+        private void AddEra(int start, int end, string chaodai, string nianhao)
         {
             // Only named eras become regex alternatives in DescriptionUtility.
             if (!string.IsNullOrEmpty(nianhao))
@@ -163,7 +163,7 @@ namespace LorneTro.Utils
                 codes.Add(nianhao);
             }
             
-            int nNum = 0;
+            int yearIndex = 0;
             for (int i = start; i <= end; i++)
             {
                 ChineseCalendar objDate = new ChineseCalendar(i);
@@ -172,7 +172,7 @@ namespace LorneTro.Utils
                 ann.朝代 = chaodai;
                 // The first year of an era is numbered 0; the converter is expected to turn that
                 // into the "first year" wording, for example 洪武 + 0 + 年 for 1368.
-                ann.年号 = i >= 1949 ? ("公元" + i + "年") : (nianhao + NumChineseConvert.Convert(nNum.ToString()) + "年");
+                ann.年号 = i >= 1949 ? ("公元" + i + "年") : (nianhao + NumChineseConvert.Convert(yearIndex.ToString()) + "年");
                 ann.干支 = objDate.LunarYearSexagenary;
                 Annals.Add(ann);
                 map.Add(ann.年号, ann);
@@ -184,7 +184,7 @@ namespace LorneTro.Utils
                     ganzhi.Add(key, ann);
                 }
                 
-                nNum++;
+                yearIndex++;
             }
         }
     }
