@@ -251,10 +251,10 @@ namespace LorneTro.ViewModels.Internal
             {
                 var numeric = texts.Length;
                 var converted = StringUtility.FromNumeric(numeric);
-                var text2 = numeric.ToString();
-                if (texts[0].StartsWith(text2))
+                var countDigits = numeric.ToString();
+                if (texts[0].StartsWith(countDigits))
                 {
-                    texts[0] = texts[0].Substring(text2.Length);
+                    texts[0] = texts[0].Substring(countDigits.Length);
                 }
                 else if (texts[0].StartsWith(converted))
                 {
@@ -296,10 +296,10 @@ namespace LorneTro.ViewModels.Internal
             {
                 var numeric = texts.Length;
                 var converted = StringUtility.FromNumeric(numeric);
-                var text2 = numeric.ToString();
-                if (texts[0].StartsWith(text2))
+                var countDigits = numeric.ToString();
+                if (texts[0].StartsWith(countDigits))
                 {
-                    texts[0] = texts[0].Substring(text2.Length);
+                    texts[0] = texts[0].Substring(countDigits.Length);
                 }
                 else if (texts[0].StartsWith(converted))
                 {
