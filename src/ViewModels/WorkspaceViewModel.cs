@@ -878,8 +878,8 @@ namespace LorneTro.ViewModels
                 {
                     throw new Exception(message);
                 }
-                var spouseViewModices = this.Items.OfType<SpouseViewModel>().ToList();
-                foreach (var vm in spouseViewModices)
+                var spouseViewModels = this.Items.OfType<SpouseViewModel>().ToList();
+                foreach (var vm in spouseViewModels)
                 {
                     if (!vm.Save(session, this.formatDescriptionDate, out message))
                     {
