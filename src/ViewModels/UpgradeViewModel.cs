@@ -159,7 +159,7 @@ namespace LorneTro.ViewModels
             }
             set
             {
-                if (object.Equals((object)this.sourceFileName, (object)value))
+                if (object.Equals(this.sourceFileName, value))
                     return;
                 this.sourceFileName = value;
                 this.OnPropertyChanged(nameof(SourceFileName));
@@ -174,7 +174,7 @@ namespace LorneTro.ViewModels
             }
             set
             {
-                if (object.Equals((object)this.status, (object)value))
+                if (object.Equals(this.status, value))
                     return;
                 this.status = value;
                 this.OnPropertyChanged(nameof(Status));
@@ -189,7 +189,7 @@ namespace LorneTro.ViewModels
             }
             set
             {
-                if (object.Equals((object)this.destFileName, (object)value))
+                if (object.Equals(this.destFileName, value))
                     return;
                 this.destFileName = value;
                 this.OnPropertyChanged(nameof(DestFileName));
