@@ -74,7 +74,6 @@ namespace LorneTro.Data.Internal
                 sqlResourceName = "LorneTro.Data.Internal.db_init.sql";
             }
             var asm = this.GetType().Assembly;
-            var normes = asm.GetManifestResourceNames();
             var reader = new StreamReader(asm.GetManifestResourceStream(sqlResourceName));
             return reader;
         }
