@@ -18,9 +18,9 @@ namespace LorneTro.ViewModels
         public AboutViewModel(Window dialog)
         {
             this.dialog = dialog;
-            this.ProductName = "云码宗谱管理系统";
+            this.ProductName = Platform.ProductName;
             this.Copyright = copyright;
-            this.Version = "5.3.167.0" + " (" + "v20241018-1402" + ")";
+            this.Version = Platform.ProductVersion + " (" + Platform.Build + ")";
             this.OSVersion = Environment.OSVersion.ToString();
             if(Environment.Is64BitOperatingSystem) {
                 this.OSVersion += " (x64)";
