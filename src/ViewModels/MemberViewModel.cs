@@ -342,8 +342,8 @@ public class MemberViewModel : PersonViewModel
         set {
             // The two values are compared by character code, and two nulls count as equal, so no
             // change is raised.
-            int? num = (pendant != null) ? ((int?)(char?)pendant) : null;
-            int? num2 = (value != null) ? ((int?)(char?)value) : null;
+            int? num = (pendant != null) ? ((int?)pendant) : null;
+            int? num2 = (value != null) ? ((int?)value) : null;
             if (!(num == num2))
             {
                 pendant = value;
@@ -356,7 +356,7 @@ public class MemberViewModel : PersonViewModel
     {
         Member member = session.GetMember(Id);
         // The character is stored as its integer code. Null means no pendant.
-        member.Pendant = ((pendant != null) ? ((int?)(char?)pendant) : null);
+        member.Pendant = ((pendant != null) ? ((int?)pendant) : null);
         member.BranchTitle = branchTitle;
         member.HangName = HangName;
         member.HangNo = hangNo;
