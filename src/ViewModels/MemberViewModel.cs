@@ -342,9 +342,9 @@ public class MemberViewModel : PersonViewModel
         set {
             // The two values are compared by character code, and two nulls count as equal, so no
             // change is raised.
-            int? num = (pendant != null) ? ((int?)pendant) : null;
-            int? num2 = (value != null) ? ((int?)value) : null;
-            if (!(num == num2))
+            int? oldCode = (pendant != null) ? ((int?)pendant) : null;
+            int? newCode = (value != null) ? ((int?)value) : null;
+            if (!(oldCode == newCode))
             {
                 pendant = value;
                 OnPropertyChanged(nameof(Pendant));
