@@ -234,23 +234,23 @@ namespace LorneTro.Typographics.Builder
                 throw new System.ArgumentNullException(nameof(member));
             }
             var options = member.Options;
-            bool showOutlineIndex = false, showDetailsIndex = false, showOpen = false;
+            bool hideOutlineIndex = false, hideDetailsIndex = false, appendGong = false;
             if (options.HasValue)
             {
                 // Bits 4 and 2 hide the outline and details index markers; with both set the
                 // member gets no entry at all. Bit 64 appends a suffix to the name.
-                showOutlineIndex = (options.Value & 4) != 0;
-                showDetailsIndex = (options.Value & 2) != 0;
-                showOpen = (options.Value & 64) != 0;
+                hideOutlineIndex = (options.Value & 4) != 0;
+                hideDetailsIndex = (options.Value & 2) != 0;
+                appendGong = (options.Value & 64) != 0;
             }
-            if (showDetailsIndex && showOutlineIndex)
+            if (hideDetailsIndex && hideOutlineIndex)
             {
                 return;
             }
 
             var nameElement = element.Name;
             string text = member.PuMing.Unescape();
-            if(showOpen)
+            if(appendGong)
             {
                 text += "公";
             }
@@ -265,8 +265,8 @@ namespace LorneTro.Typographics.Builder
                 .SetBounds(rect)
                 .SetIndexOptions(element.IndexOptions)
                 .SetIndexSpacing(element.IndexSpacing)
-                .SetHideDetailsIndex(showDetailsIndex)
-                .SetHideOutlineIndex(showOutlineIndex)
+                .SetHideDetailsIndex(hideDetailsIndex)
+                .SetHideOutlineIndex(hideOutlineIndex)
                 ;
             page.Add(nameContent);
 
