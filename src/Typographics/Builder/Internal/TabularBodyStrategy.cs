@@ -194,7 +194,7 @@ namespace LorneTro.Typographics.Builder.Internal
 
             var contentList = new List<IContent>();
             var fontElement = element.Body.Font;
-            var list1 = new MultilineTextContent()
+            var bodyText = new MultilineTextContent()
 				.SetDirectionVertical(!isLandscape)
 				.SetFont(fontElement);
 
@@ -236,61 +236,61 @@ namespace LorneTro.Typographics.Builder.Internal
                     break;
             }
 
-            var count2 = rows.Count;
-            if (count2 > totalRows)
+            var placedRows = rows.Count;
+            if (placedRows > totalRows)
             {
-                count2 = totalRows;
+                placedRows = totalRows;
             }
 
             // z centres each line inside its row slot.
             var z = (cellWidth - lineHeight) / 2;
 
-            double t;
             double x;
+            double y;
             if (!isLandscape)
             {
-                x = blockRect.Top;
+                y = blockRect.Top;
                 if (isRightToLeft)
                 {
                     // Right-to-left vertical layout starts in the rightmost slot and steps
                     // leftwards.
-                    t = blockRect.Right - cellWidth + z;
+                    x = blockRect.Right - cellWidth + z;
                 }
                 else
                 {
-                    t = blockRect.X + z;
+                    x = blockRect.X + z;
                 }
             }
             else
             {
-                x = blockRect.Top + z;
-                t = blockRect.X;
+                y = blockRect.Top + z;
+                x = blockRect.X;
             }
 
-            for (var j = 0; j < count2; j++)
+            for (var j = 0; j < placedRows; j++)
             {
                 var textRow = rows[j];
-                list1.AddLines(textRow.Blocks);
+                bodyText.AddLines(textRow.Blocks);
                 contentList.AddRange(textRow.Contents);
-                textRow.Offset(t, x);
+                textRow.Offset(x, y);
                 if (!isLandscape)
                 {
                     if (isRightToLeft)
                     {
-                        t -= cellWidth;
+                        x -= cellWidth;
                     }
                     else
                     {
-                        t += cellWidth;
+                        x += cellWidth;
                     }
                 }
                 else
                 {
-                    x += cellWidth;
+                    y += cellWidth;
                 }
             }
 
-            page.Add(list1);
+            page.Add(bodyText);
             page.AddRange(contentList);
 
             var contentWidth = 0;
@@ -298,46 +298,46 @@ namespace LorneTro.Typographics.Builder.Internal
             {
                 case TabularCellMode.PerRow:
                 case TabularCellMode.Averaged:
-                    contentWidth = count2;
+                    contentWidth = placedRows;
                     break;
                 case TabularCellMode.Per2Row:
                     // Cells used, rounded up. For example, 5 rows in Per2Row use 3 cells.
-                    contentWidth = count2 / 2;
-                    if (count2 % 2 > 0) contentWidth++;
+                    contentWidth = placedRows / 2;
+                    if (placedRows % 2 > 0) contentWidth++;
                     break;
                 case TabularCellMode.PerMember:
                     // PerMember turns the rows back into whole cells. For example, 12 rows × 24 /
                     // 100 = 2.88, which uses 3 cells.
-                    var num4 = count2 * cellWidth / cellSizeWidth;
-                    contentWidth = (int)num4;
-                    if (num4 > contentWidth) contentWidth++;
+                    var cellsUsed = placedRows * cellWidth / cellSizeWidth;
+                    contentWidth = (int)cellsUsed;
+                    if (cellsUsed > contentWidth) contentWidth++;
                     break;
             }
 
-            var num5 = cellIndex + contentWidth - 1;
-            if (num5 > page.LastCellIndex)
+            var lastCellIndex = cellIndex + contentWidth - 1;
+            if (lastCellIndex > page.LastCellIndex)
             {
-                page.LastCellIndex = num5;
+                page.LastCellIndex = lastCellIndex;
                 if (!isLandscape)
                 {
                     if (isRightToLeft)
                     {
                         // The position marks the edge of the next free cell after the last used
                         // one, measured from the side the text flows from.
-                        page.Position = page.Bounds.Right - (num5 + 1) * cellSizeWidth;
+                        page.Position = page.Bounds.Right - (lastCellIndex + 1) * cellSizeWidth;
                     }
                     else
                     {
-                        page.Position = page.Left + (num5 + 1) * cellSizeWidth;
+                        page.Position = page.Left + (lastCellIndex + 1) * cellSizeWidth;
                     }
                 }
                 else
                 {
-                    page.Position = page.Top + (num5 + 1) * cellSizeWidth;
+                    page.Position = page.Top + (lastCellIndex + 1) * cellSizeWidth;
                 }
             }
 
-            return count2;
+            return placedRows;
         }
 
         public virtual TabularBodyStrategy SetBodyOffset(double bodyOffset)
