@@ -420,26 +420,26 @@ namespace LorneTro.Typographics.Utils
 				double spaceWidth = size * typeface.FontFamily.LineSpacing / 2;
 				// Each entry records the top of its character; spaces move the position forward
 				// but add no entry.
-				double fr_xaxis_posn = location.Y;
-				foreach (char phrse in text)
+				double y = location.Y;
+				foreach (char ch in text)
 				{
-					if (char.IsWhiteSpace(phrse))
+					if (char.IsWhiteSpace(ch))
 					{
-						fr_xaxis_posn += spaceWidth;
+						y += spaceWidth;
 						continue;
 					}
 
-                    FormattedText fmt = new FormattedText(phrse.ToString(), CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, typeface, size, null);
-					list.Add(new CharacterRng(phrse, new Point(location.X, fr_xaxis_posn)));
-					if (!CheckIfRotationRequired(phrse))
+                    FormattedText fmt = new FormattedText(ch.ToString(), CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, typeface, size, null);
+					list.Add(new CharacterRng(ch, new Point(location.X, y)));
+					if (!CheckIfRotationRequired(ch))
 					{
-						fr_xaxis_posn += fmt.Height;
+						y += fmt.Height;
 					}
 					else
 					{
 						// This uses Width, while the renderer uses the width including trailing
 						// whitespace, so the ranges can drift from what is drawn.
-						fr_xaxis_posn += fmt.Width;
+						y += fmt.Width;
 					}
 				}
 			}
