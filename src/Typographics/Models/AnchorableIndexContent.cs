@@ -127,36 +127,36 @@ namespace LorneTro.Typographics.Models
             var bounds = TextRenderer.GetBounds(text, this.relativeRect, element, element.Anchor, this.isVertical);
             var brush = new SolidColorBrush(element.Foreground);
 
-            var typeface = FontUtility.LorneTroFont;
+            var fontFamily = FontUtility.LorneTroFont;
             var fontStyle = element.IsItalic ? FontStyles.Italic : FontStyles.Normal;
             var fontWeight = element.IsBold ? FontWeights.Bold : FontWeights.Normal;
 
 
-            var typeface2 = new Typeface(typeface, fontStyle, fontWeight, FontStretches.Normal);
+            var typeface = new Typeface(fontFamily, fontStyle, fontWeight, FontStretches.Normal);
             // These first values are always replaced by one of the branches below before anything
             // is drawn.
-            var ft2 = new FormattedText(this.element.Glyph.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface2, element.FontSize, brush);
+            var formattedText = new FormattedText(this.element.Glyph.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, element.FontSize, brush);
 
             if (this.isVertical)
             {
                 // Vertical markers use the element's own font family, while horizontal ones use
                 // the LorneTro font.
-                typeface2 = new Typeface(new FontFamily(element.FontFamily), fontStyle, fontWeight, FontStretches.Normal);
-                ft2 = new FormattedText(text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface2, element.FontSize, brush);
+                typeface = new Typeface(new FontFamily(element.FontFamily), fontStyle, fontWeight, FontStretches.Normal);
+                formattedText = new FormattedText(text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, element.FontSize, brush);
 
                 // The text is drawn rotated 90 degrees from the top-right of bounds, so it reads
                 // downward inside the box.
                 drawingContext.PushTransform(new TranslateTransform(bounds.X + bounds.Width, bounds.Y));
                 drawingContext.PushTransform(new RotateTransform(90));
-                drawingContext.DrawText(ft2, new Point(0, 0));
+                drawingContext.DrawText(formattedText, new Point(0, 0));
                 drawingContext.Pop();
                 drawingContext.Pop();
             }
             else
             {
-                typeface2 = new Typeface(FontUtility.LorneTroFont, fontStyle, fontWeight, FontStretches.Normal);
-                ft2 = new FormattedText(text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface2, element.FontSize, brush);
-                drawingContext.DrawText(ft2, bounds.Location);
+                typeface = new Typeface(FontUtility.LorneTroFont, fontStyle, fontWeight, FontStretches.Normal);
+                formattedText = new FormattedText(text, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, element.FontSize, brush);
+                drawingContext.DrawText(formattedText, bounds.Location);
             }
         }
 
