@@ -859,34 +859,34 @@ namespace LorneTro.Typographics.Builder.Internal
 			LineElement lineElement = details.Cell.Line;
 			for (int i = 0; i < details.Level.Count; i++)
 			{
-				double num;
-				double num2;
+				double x;
+				double y;
 				LineContent lineContent = new LineContent();
 				if (!IsLandscape)
 				{
-					num2 = bounds.Top + GetNameCellOffset() + (double)i * cellSize.Height;
+					y = bounds.Top + GetNameCellOffset() + (double)i * cellSize.Height;
 					if (IsRightToLeft)
 					{
-						double x2 = num2 + cellSize.Height - (double)details.Name.Size;
-						num = bounds.Right - cellSize.Width * (double)(cellIndex + 1);
-						lineContent.SetX1(new Point(num, num2));
-						lineContent.SetX2(new Point(num, x2));
+						double y2 = y + cellSize.Height - (double)details.Name.Size;
+						x = bounds.Right - cellSize.Width * (double)(cellIndex + 1);
+						lineContent.SetX1(new Point(x, y));
+						lineContent.SetX2(new Point(x, y2));
 					}
 					else
 					{
-						double x2 = num2 + cellSize.Height - (double)details.Name.Size;
-						num = bounds.Left + cellSize.Width * (double)(cellIndex + 1);
-						lineContent.SetX1(new Point(num, num2));
-						lineContent.SetX2(new Point(num, x2));
+						double y2 = y + cellSize.Height - (double)details.Name.Size;
+						x = bounds.Left + cellSize.Width * (double)(cellIndex + 1);
+						lineContent.SetX1(new Point(x, y));
+						lineContent.SetX2(new Point(x, y2));
 					}
 				}
 				else
 				{
-					num = bounds.Left + GetNameCellOffset() + (double)i * cellSize.Width;
-					double x2 = num + cellSize.Width - (double)details.Name.Size;
-					num2 = cellSize.Height * (double)(cellIndex + 1) + bounds.Top;
-					lineContent.SetX1(new Point(num, num2));
-					lineContent.SetX2(new Point(x2, num2));
+					x = bounds.Left + GetNameCellOffset() + (double)i * cellSize.Width;
+					double x2 = x + cellSize.Width - (double)details.Name.Size;
+					y = cellSize.Height * (double)(cellIndex + 1) + bounds.Top;
+					lineContent.SetX1(new Point(x, y));
+					lineContent.SetX2(new Point(x2, y));
 				}
 				lineContent.SetElement(lineElement);
 				page.Add(lineContent);
