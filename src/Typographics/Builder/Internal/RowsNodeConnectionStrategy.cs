@@ -41,10 +41,10 @@ namespace LorneTro.Typographics.Builder.Internal
             {
                 // The row pitch is taken from the node's own cell height. With levels 3 and a cell
                 // height of 50, lines fall at Bottom - 50 and Bottom - 100.
-                double fatherSize2 = node.CellBounds.Height;
+                double rowPitch = node.CellBounds.Height;
                 for (int i = 1; i < levels; i++)
                 {
-                    double sy = page.Bounds.Bottom - i * fatherSize2;
+                    double sy = page.Bounds.Bottom - i * rowPitch;
                     Point ptX1 = new Point(page.ContentStart, sy);
                     Point ptX2 = new Point(page.Bounds.Left, sy);
                     page.Add(new LineContent().SetElement(lineElement).SetX1(ptX1).SetX2(ptX2));
