@@ -236,11 +236,11 @@ namespace LorneTro.Typographics.Builder
                 text = "  ";
             }
 
-            var gg = node.Member.Options;
-            // Bit 4 of the member options blanks the name. When Options is null, dbxb is null, and
-            // the name is kept.
-            var dbxb = gg == null ? null : (int?)(gg.Value & 4);
-            if (dbxb.GetValueOrDefault() != 0)
+            var options = node.Member.Options;
+            // Bit 4 of the member options blanks the name. When Options is null,
+            // hideInOutlineBit is null, and the name is kept.
+            var hideInOutlineBit = options == null ? null : (int?)(options.Value & 4);
+            if (hideInOutlineBit.GetValueOrDefault() != 0)
             {
                 text = "  ";
             }
