@@ -599,15 +599,15 @@ namespace LorneTro.Typographics.Builder
                     {
                         break;
                     }
-                    int gstart = group.End + 1;
+                    int nextStart = group.End + 1;
                     // Shrinks the last group to the remaining levels. Example: end 10, a group
                     // ending at 8 and a count of 5 leave 2 levels, so the next group is 9–10.
-                    int late = end - group.End;
-                    if( end > 0 && levelCount> late )
+                    int remainingLevels = end - group.End;
+                    if( end > 0 && levelCount> remainingLevels )
                     {
-                        levelCount = late;
+                        levelCount = remainingLevels;
                     }
-                    group = MemberGroup.FromTails(group.Tails, gstart, levelCount, new DetailsHidenMemberFilter());
+                    group = MemberGroup.FromTails(group.Tails, nextStart, levelCount, new DetailsHidenMemberFilter());
                 }
 
                 if (lastPage != null)
@@ -1155,8 +1155,8 @@ namespace LorneTro.Typographics.Builder
             {
                 case LevelNameFormat.Default:
                 {
-                     var boundstar = this.Context.GetLevelName( member.Level );
-                     formattedLevelname = boundstar.HasValue ? boundstar.GetValueOrDefault().ToString() : null;
+                     var levelName = this.Context.GetLevelName( member.Level );
+                     formattedLevelname = levelName.HasValue ? levelName.GetValueOrDefault().ToString() : null;
                         if (!String.IsNullOrEmpty( formattedLevelname ) && !String.IsNullOrEmpty(levelNameElement.Suffix) )
                     {
                         formattedLevelname += levelNameElement.Suffix;
@@ -1165,8 +1165,8 @@ namespace LorneTro.Typographics.Builder
                 }
                 case LevelNameFormat.Union:
                 {
-                        var boundstar = this.Context.GetLevelName( member.Level );
-                        formattedLevelname = boundstar.HasValue ? boundstar.GetValueOrDefault().ToString() : null;
+                        var levelName = this.Context.GetLevelName( member.Level );
+                        formattedLevelname = levelName.HasValue ? levelName.GetValueOrDefault().ToString() : null;
 
                         if ( !String.IsNullOrEmpty( formattedLevelname ) ) 
                         {
