@@ -637,14 +637,14 @@ namespace LorneTro.Typographics.Builder.Internal
                 textRow.EndBlock();
             }
 
-            string slang = spouse.PuMing;
+            string spouseName = spouse.PuMing;
             if (spouseElement.NoIndexSuffix)
             {
                 // Strips trailing digits that make a duplicate name unique, so "王氏2" prints as
                 // "王氏".
-                slang = slang.TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9');
+                spouseName = spouseName.TrimEnd('0', '1', '2', '3', '4', '5', '6', '7', '8', '9');
             }
-            this.AppendText(slang, spouseElement.Font);
+            this.AppendText(spouseName, spouseElement.Font);
 
             // Clearing the row makes the spouse's own text open a fresh row.
             if (spouseElement.IsBodyNewLine && textRow != null)

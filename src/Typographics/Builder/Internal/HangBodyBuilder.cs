@@ -21,13 +21,13 @@ namespace LorneTro.Typographics.Builder.Internal
         protected override void BeginBody()
         {
             base.BeginBody();
-            var ve = bodyElement.Village;
-            if (ve.IsEnabled && !string.IsNullOrEmpty(member.Village))
+            var villageElement = bodyElement.Village;
+            if (villageElement.IsEnabled && !string.IsNullOrEmpty(member.Village))
             {
                 //追加乡里
                 var villageSize = TextRenderer.Measure(
                     member.Village,
-                    ve.Font,
+                    villageElement.Font,
                     isDirectionVertical);
                 TextContent village;
                 if (isDirectionVertical)
@@ -50,7 +50,7 @@ namespace LorneTro.Typographics.Builder.Internal
                     village = new TextContentBuilder()
                         .SetText(member.Village)
                         .SetVertical(true)
-                        .SetFont(ve.Font)
+                        .SetFont(villageElement.Font)
                         .SetBounds(r)
                         .SetLineAlignment(ContentAlignment.Near)
                         .SetAlignment(ContentAlignment.Far)
@@ -71,7 +71,7 @@ namespace LorneTro.Typographics.Builder.Internal
                         textRow.Height);
                     village = new TextContentBuilder()
                         .SetText(member.Village)
-                        .SetFont(ve.Font)
+                        .SetFont(villageElement.Font)
                         .SetBounds(r)
                         .SetLineAlignment(ContentAlignment.Center)
                         .SetAlignment(ContentAlignment.Far)
