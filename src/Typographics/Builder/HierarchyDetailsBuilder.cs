@@ -63,9 +63,9 @@ namespace LorneTro.Typographics.Builder {
 
             var bodyElement = Element.Body;
             // Body annotations are placed by the hierarchy body strategy for each added node.
-            var bas = new HierarchyBodyStrategy(Element, CellSize, this, true, IsRightToLeft);
-            bas.SetContext(Context);
-            this.annotationStrategy = bas;
+            var bodyStrategy = new HierarchyBodyStrategy(Element, CellSize, this, true, IsRightToLeft);
+            bodyStrategy.SetContext(Context);
+            this.annotationStrategy = bodyStrategy;
             
             this.levelBuilderFactory = new LevelBuilderFactory();
         }
@@ -649,8 +649,8 @@ namespace LorneTro.Typographics.Builder {
         protected virtual void AddBranchTitle(Page page) {
             var titleElement = Element.Title;
 
-            var tvalue = currentGroup.BranchTitle;
-            if (!titleElement.IsBranchEnabled || string.IsNullOrEmpty(tvalue)) {
+            var branchTitle = currentGroup.BranchTitle;
+            if (!titleElement.IsBranchEnabled || string.IsNullOrEmpty(branchTitle)) {
                 return;
             }
 
@@ -726,7 +726,7 @@ namespace LorneTro.Typographics.Builder {
             }
 
             var content = new MultilineTextContentBuilder()
-                .SetText(tvalue)
+                .SetText(branchTitle)
                 .SetBounds(headrBounds)
                 .SetFont(titleElement.Font)
                 .SetLineSpacing(titleElement.LineSpacing)
