@@ -119,43 +119,43 @@ namespace LorneTro.Typographics.Builder.Internal
             HeaderElement headerElement = this.header;
             Rect rect = this.bounds;
             ObservableCollection<HeaderColumnElement> columns = headerElement.Columns;
-            double num = rect.Left;
+            double columnStart = rect.Left;
             Content content;
             content = null;
             // On even pages, columns with alternative content enabled use that content instead.
-            bool flag = this.pageNumber % 2 == 0;
+            bool isEvenPage = this.pageNumber % 2 == 0;
             foreach (HeaderColumnElement current in columns)
             {
                 if (current.Size > 0.0)
                 {
                     double size = current.Size;
                     double margin = current.Margin;
-                    num += margin;
+                    columnStart += margin;
                     // Once the next start falls inside the right margin, that column and every
                     // later one are dropped.
-                    if (num >= rect.Right - margin)
+                    if (columnStart >= rect.Right - margin)
                     {
                         break;
                     }
 
-                    Rect columnRect = new Rect(num, rect.Top, size, rect.Height);
+                    Rect columnRect = new Rect(columnStart, rect.Top, size, rect.Height);
 
                     // For example, with the right edge at 200, a margin of 4 and a column from 180
                     // to 220, the width is clipped to 16.
                     if (columnRect.Right > rect.Right - margin)
                     {
-                        double num3 = rect.Right - columnRect.Left - margin;
-                        if (num3 <= 0.0)
+                        double clippedWidth = rect.Right - columnRect.Left - margin;
+                        if (clippedWidth <= 0.0)
                         {
                             return;
                         }
-                        columnRect.Width = num3;
+                        columnRect.Width = clippedWidth;
                     }
 
 
                     
                     HeaderContentElement headerContentElement = current.Content;
-                    if (flag && current.IsAlternativeEnabled)
+                    if (isEvenPage && current.IsAlternativeEnabled)
                     {
                         headerContentElement = current.AlternativeContent;
                     }
@@ -204,7 +204,7 @@ namespace LorneTro.Typographics.Builder.Internal
                         this.BuildContent(headerContentElement, columnRect);
                     }
                     // The next position moves by the configured size, not by the clipped width.
-                    num += size;
+                    columnStart += size;
                 }
             }
         }

@@ -310,43 +310,43 @@ namespace LorneTro.Typographics.Builder.Internal
             HeaderElement headerElement = this.header;
             Rect rect = this.bounds;
             ObservableCollection<HeaderColumnElement> columns = headerElement.Columns;
-            double num = rect.Top;
+            double columnStart = rect.Top;
             Content content;
             content = null;
             // On even pages, columns with alternative content enabled use that content instead.
-            bool flag = this.pageNumber % 2 == 0;
+            bool isEvenPage = this.pageNumber % 2 == 0;
             foreach (HeaderColumnElement current in columns)
             {
                 if (current.Size > 0.0)
                 {
                     double size = current.Size;
                     double margin = current.Margin;
-                    num += margin;
+                    columnStart += margin;
                     // The next column would start inside the bottom margin, so it and every later
                     // column are dropped.
-                    if (num >= rect.Bottom - margin)
+                    if (columnStart >= rect.Bottom - margin)
                     {
                         break;
                     }
 
-                    Rect columnRect = new Rect(rect.X, num, rect.Width, size);
+                    Rect columnRect = new Rect(rect.X, columnStart, rect.Width, size);
 
                     // For example, with the bottom at 100, a margin of 5 and a column running from
                     // 80 to 110, the column is clipped to a height of 15.
                     if (columnRect.Bottom > rect.Bottom - margin)
                     {
-                        double num3 = rect.Bottom - columnRect.Top - margin;
-                        if (num3 <= 0.0)
+                        double clippedHeight = rect.Bottom - columnRect.Top - margin;
+                        if (clippedHeight <= 0.0)
                         {
                             // This returns instead of breaking. It ends the whole layout, which
                             // has the same effect because this is the last step.
                             return;
                         }
-                        columnRect.Height = num3;
+                        columnRect.Height = clippedHeight;
                     }
                     
                     HeaderContentElement headerContentElement = current.Content;
-                    if (flag && current.IsAlternativeEnabled)
+                    if (isEvenPage && current.IsAlternativeEnabled)
                     {
                         headerContentElement = current.AlternativeContent;
                     }
@@ -400,7 +400,7 @@ namespace LorneTro.Typographics.Builder.Internal
 
                     // The next position moves by the configured size, not by the clipped or inset
                     // height.
-                    num += size;
+                    columnStart += size;
                 }
             }
         }
