@@ -23,7 +23,7 @@ namespace LorneTro.Typographics.Builder
                 throw new Exception("The font was not initialized.");
             }
             double x = this.bounds.X;
-            double num = this.bounds.Y;
+            double y = this.bounds.Y;
             var face = this.font.GetTypeface();
             double pointSize = this.font.FontSize;
             TextMetrics textMetrics = TextMetrics.Create(
@@ -42,7 +42,7 @@ namespace LorneTro.Typographics.Builder
                     this.indent = this.indent * this.font.FontSize * face.FontFamily.LineSpacing;
 
 
-                    num += this.indent;
+                    y += this.indent;
                 }
 
                 switch (this.lineAlignment)
@@ -111,21 +111,21 @@ namespace LorneTro.Typographics.Builder
                             // Horizontal line spacing also takes the family's LineSpacing factor,
                             // unlike the vertical branch.
                             this.lineSpacing = this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize;
-                            num += (this.lineSpacing - textMetrics.Height) / 2.0;
+                            y += (this.lineSpacing - textMetrics.Height) / 2.0;
                         }
                         break;
 
                     case ContentAlignment.Center:
-                        num += (this.bounds.Height - textMetrics.Height) / 2.0;
+                        y += (this.bounds.Height - textMetrics.Height) / 2.0;
                         break;
 
 
                     case ContentAlignment.Far:
-                        num = this.bounds.Bottom - textMetrics.Height;
+                        y = this.bounds.Bottom - textMetrics.Height;
                         if (this.lineSpacing > 1)
                         {
                             this.lineSpacing = this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize;
-                            num -= (this.lineSpacing - textMetrics.Height) / 2.0;
+                            y -= (this.lineSpacing - textMetrics.Height) / 2.0;
                         }
                         break;
 
@@ -150,7 +150,7 @@ namespace LorneTro.Typographics.Builder
 
             StretchedTextContent content = new StretchedTextContent();
             content.SetFont(this.font);
-            content.SetLocation(new Point(x, num));
+            content.SetLocation(new Point(x, y));
             content.SetTextMetrics(textMetrics);
             content.SetScaleX(scaleX);
             content.SetScaleY(scaleY);

@@ -84,7 +84,7 @@ namespace LorneTro.Typographics.Builder
                 throw new Exception("The font was not initialized.");
             }
             double x = this.bounds.X;
-            double num = this.bounds.Y;
+            double y = this.bounds.Y;
             var face = this.font.GetTypeface();
             double pointSize = this.font.FontSize;
             TextMetrics textMetrics = TextMetrics.Create(
@@ -102,26 +102,26 @@ namespace LorneTro.Typographics.Builder
                         if (this.indent > 0)
                         {
                             this.indent = this.indent * this.font.FontSize * face.FontFamily.LineSpacing;
-                            num += this.indent;
+                            y += this.indent;
                         }
 
                         break;
 
 
                     case ContentAlignment.Center:
-                        num += (this.bounds.Height - textMetrics.Height) / 2.0;
+                        y += (this.bounds.Height - textMetrics.Height) / 2.0;
                         break;
 
                     case ContentAlignment.Far:
                         // Far alignment puts the text's end at the bottom edge, and the indent
                         // then pulls it back up.
-                        num = this.bounds.Bottom - textMetrics.Height;                        
+                        y = this.bounds.Bottom - textMetrics.Height;                        
                         if (this.indent > 0)
                         {
                             // Vertical indent unit is one line: font size times the family's
                             // LineSpacing.
                             this.indent = this.indent * this.font.FontSize * face.FontFamily.LineSpacing;                            
-                            num -= this.indent;
+                            y -= this.indent;
                         }
                         break;
 
@@ -213,21 +213,21 @@ namespace LorneTro.Typographics.Builder
                         if (this.lineSpacing > 1)
                         {
                             this.lineSpacing = this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize;
-                            num += (this.lineSpacing - textMetrics.Height) / 2.0;
+                            y += (this.lineSpacing - textMetrics.Height) / 2.0;
                         }
                         break;
 
                     case ContentAlignment.Center:
-                        num += (this.bounds.Height - textMetrics.Height) / 2.0;
+                        y += (this.bounds.Height - textMetrics.Height) / 2.0;
                         break;
 
 
                     case ContentAlignment.Far:
-                        num = this.bounds.Bottom - textMetrics.Height;
+                        y = this.bounds.Bottom - textMetrics.Height;
                         if (this.lineSpacing > 1)
                         {
                             this.lineSpacing = this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize;
-                            num -= (this.lineSpacing - textMetrics.Height) / 2.0;
+                            y -= (this.lineSpacing - textMetrics.Height) / 2.0;
                         }
                         break;
 
@@ -235,7 +235,7 @@ namespace LorneTro.Typographics.Builder
             }            
             TextContent content = new TextContent();
             content.SetFont(this.font);
-            content.SetLocation(new Point(x, num));
+            content.SetLocation(new Point(x, y));
             content.SetTextMetrics(textMetrics);
             return content;
         }
