@@ -175,23 +175,23 @@ namespace LorneTro.Typographics.Builder.Internal
             // GetHeaderRect cuts the header band out of headerRect, which then holds the body
             // area.
             Rect headerRect = bounds;
-            Rect rect5 = this.GetHeaderRect(ref headerRect);
-            this.headerRect = rect5;
+            Rect headerBandRect = this.GetHeaderRect(ref headerRect);
+            this.headerRect = headerBandRect;
 
             BorderBuilder headerBuilder = new BorderBuilder()
                 .SetContext(this.Context)
                 .SetBorder(model.Header.Border)
                 .SetIsAlternative(isAlternative)
-                .SetBounds(rect5);
+                .SetBounds(headerBandRect);
             IList<IContent> list = headerBuilder.Build();
 
             page.AddRange(list);
             // The columns are laid out inside the border's inner bounds, not inside the raw band.
-            rect5 = headerBuilder.Bounds;
+            headerBandRect = headerBuilder.Bounds;
             IList<IContent> list2 = new VerticalHeaderBuilder()
                 .SetContext(this.Context)
                 .SetHeader(model.Header)
-                .SetBounds(rect5)
+                .SetBounds(headerBandRect)
                 .SetTextVertical(isTextVertical)
                 .SetPageNumber(page.Number)
                 .Build();
@@ -252,17 +252,17 @@ namespace LorneTro.Typographics.Builder.Internal
             double size = header.Size;
             double margin = header.Margin;
             Rect rect;
-            double num3 = size + margin;
+            double headerExtent = size + margin;
             if (this.isHeaderInLeft)
             {
                 rect = new Rect(bodyRect.X, bodyRect.Y, size, bodyRect.Height);
-                bodyRect.X += num3;
-                bodyRect.Width -= num3;
+                bodyRect.X += headerExtent;
+                bodyRect.Width -= headerExtent;
             }
             else
             {
                 rect = new Rect(bodyRect.Right - size, bodyRect.Y, size, bodyRect.Height);
-                bodyRect.Width -= num3;
+                bodyRect.Width -= headerExtent;
             }
 
             return rect;
