@@ -172,10 +172,10 @@ namespace LorneTro.Typographics.Builder.Internal
             this.SetMargins(model.Margin, ref bounds);
             BoxElement outerBox = model.OuterBox;
             Rect boxRect = bounds;
-            // GetHeaderRect cuts the header band out of headerRect, which then holds the body
+            // GetHeaderRect cuts the header band out of bodyRect, which then holds the body
             // area.
-            Rect headerRect = bounds;
-            Rect headerBandRect = this.GetHeaderRect(ref headerRect);
+            Rect bodyRect = bounds;
+            Rect headerBandRect = this.GetHeaderRect(ref bodyRect);
             this.headerRect = headerBandRect;
 
             BorderBuilder headerBuilder = new BorderBuilder()
@@ -200,12 +200,12 @@ namespace LorneTro.Typographics.Builder.Internal
             {
                 BorderBuilder builder2 = new BoxBuilder()
                     .SetContext(this.Context)
-                    .SetBounds(headerRect)
+                    .SetBounds(bodyRect)
                     .SetBorder(outerBox)
                     .SetIsAlternative(isAlternative);
                 IList<IContent> list3 = builder2.Build();
                 page.AddRange(list3);
-                headerRect = builder2.Bounds;
+                bodyRect = builder2.Bounds;
             }
 
             InnerBoxElement innerBox = model.InnerBox;
@@ -213,11 +213,11 @@ namespace LorneTro.Typographics.Builder.Internal
             {
                 if (innerBox.Margin > 0.0)
                 {
-                    headerRect.Inflate(-innerBox.Margin, -innerBox.Margin);
+                    bodyRect.Inflate(-innerBox.Margin, -innerBox.Margin);
                 }
                 BorderBuilder builder3 = new BoxBuilder()
                     .SetContext(this.Context)
-                    .SetBounds(headerRect)
+                    .SetBounds(bodyRect)
                     .SetBorder(innerBox)
                     .SetIsAlternative(isAlternative);
                 IList<IContent> list4 = builder3.Build();
@@ -226,9 +226,9 @@ namespace LorneTro.Typographics.Builder.Internal
                 {
                     // Without an outer box, the page number is placed relative to the inner box
                     // after its margin is applied.
-                    boxRect = headerRect;
+                    boxRect = bodyRect;
                 }
-                headerRect = builder3.Bounds;
+                bodyRect = builder3.Bounds;
             }
             // boxRect covers the whole area within the margins unless the inner box replaced it,
             // so the page number is not placed relative to the body alone.
@@ -237,9 +237,9 @@ namespace LorneTro.Typographics.Builder.Internal
             {
                 page.Add(item);
             }
-            // The final headerRect is the body area inside both boxes, and it becomes the bounds
+            // The final bodyRect is the body area inside both boxes, and it becomes the bounds
             // for the page text.
-            page.SetBounds(headerRect);
+            page.SetBounds(bodyRect);
         }
 
         /// <summary>
