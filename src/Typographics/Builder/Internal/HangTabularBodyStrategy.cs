@@ -62,8 +62,8 @@ namespace LorneTro.Typographics.Builder.Internal
                 {
                     if (element.Body.Spouse.BringToNameCell)
                     {
-                        var seq = new List<TextRow>();
-                        var seq2 = new List<SpouseRowGroup>();
+                        var memberRows = new List<TextRow>();
+                        var spouseGroups = new List<SpouseRowGroup>();
                         SpouseRowGroup g = null;
                         // Rows before the first spouse row belong to the member; every row after a
                         // spouse row joins that spouse's group until the next spouse row.
@@ -73,7 +73,7 @@ namespace LorneTro.Typographics.Builder.Internal
                             {
                                 g = new SpouseRowGroup(row.Spouse);
                                 g.Rows.Add(row);
-                                seq2.Add(g);
+                                spouseGroups.Add(g);
                             }
                             else
                             {
@@ -83,17 +83,17 @@ namespace LorneTro.Typographics.Builder.Internal
                                 }
                                 else
                                 {
-                                    seq.Add(row);
+                                    memberRows.Add(row);
                                 }
                             }
                         }
 
-                        var page = ProcessRows(node, seq);
+                        var page = ProcessRows(node, memberRows);
                         // Spouse groups continue from the page returned for the member's rows and
                         // may move it on.
-                        if (seq2.Count > 0)
+                        if (spouseGroups.Count > 0)
                         {
-                            AppendSpouseRows(node, ref page, seq2);
+                            AppendSpouseRows(node, ref page, spouseGroups);
                         }
                     }
                     else

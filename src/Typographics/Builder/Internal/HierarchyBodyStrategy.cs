@@ -208,19 +208,19 @@ namespace LorneTro.Typographics.Builder.Internal
             }
             // Text resumes after the last cell taken by the images, and carries over to further
             // pages until every row is placed.
-            var cellIndex2 = templatePage.LastCellIndex;
-            var textRows2 = new List<TextRow>(textRows);
+            var startCellIndex = templatePage.LastCellIndex;
+            var remainingRows = new List<TextRow>(textRows);
             do
             {
-                var count = ProcessBlock(templatePage, textRows2, cellIndex2, bounds);
-                textRows2.RemoveRange(0, count);
-                if (textRows2.Count > 0)
+                var count = ProcessBlock(templatePage, remainingRows, startCellIndex, bounds);
+                remainingRows.RemoveRange(0, count);
+                if (remainingRows.Count > 0)
                 {
                     templatePage = pageRequestHandler.Request(node, templatePage);
-                    cellIndex2 = templatePage.StartCellIndex;
-                    bounds = GetBlockRect(templatePage, cellIndex2, node.RowIndex);
+                    startCellIndex = templatePage.StartCellIndex;
+                    bounds = GetBlockRect(templatePage, startCellIndex, node.RowIndex);
                 }
-            } while (textRows2.Count > 0);
+            } while (remainingRows.Count > 0);
         }
 
         public IAnnotationStrategy SetLandscape(bool isLandscape)
