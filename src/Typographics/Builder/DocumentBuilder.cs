@@ -80,12 +80,12 @@ namespace LorneTro.Typographics.Builder {
             int pageOffset = 0;
             // Builds Reference Table 
             if (model.ReferenceTable.IsEnabled) {
-                var first = new ReferenceTableBuilder()
+                var referencePages = new ReferenceTableBuilder()
                     .SetContext(context)
                     .Build();
-                var first2 = first.LastOrDefault();
-                if (first2 != null) {
-                    pageOffset = first2.Number;
+                var lastReferencePage = referencePages.LastOrDefault();
+                if (lastReferencePage != null) {
+                    pageOffset = lastReferencePage.Number;
                 }
                 // The page offset is one past the last reference-table page, or 1 if the table
                 // produced no pages.

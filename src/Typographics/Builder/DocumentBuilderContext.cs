@@ -131,18 +131,18 @@ namespace LorneTro.Typographics.Builder {
     public virtual char? GetLevelName(int level) {
       // Levels are counted from options.StartLevel. A level below it, or beyond the end of the
       // names string, has no name, so null is returned instead of throwing.
-      int level2 = level - this.options.StartLevel;
-      if(level2 < 0) return null;
+      int index = level - this.options.StartLevel;
+      if(index < 0) return null;
       var names = this.options.LevelNames;
-      if(names != null && names.Length > level2) return names[level2];
+      if(names != null && names.Length > index) return names[index];
       return null;
     }
 
     public virtual char? GetSecondaryLevelName(int level) {
-      int level2 = level - this.options.StartLevel;
-      if(level2 < 0) return null;
+      int index = level - this.options.StartLevel;
+      if(index < 0) return null;
       var names = this.options.SecondaryLevelNames;
-      if(names != null && names.Length > level2) return names[level2];
+      if(names != null && names.Length > index) return names[index];
       return null;
     }
 

@@ -77,14 +77,14 @@ namespace LorneTro.Typographics.Models
 
             foreach (var p in this.pages)
             {
-                var page2 = new PageElement(p, showRules);
+                var pageElement = new PageElement(p, showRules);
                 if (!withWatermark)
                 {
-                    page2.WatermarkRenderer = this.WatermarkRenderer;
+                    pageElement.WatermarkRenderer = this.WatermarkRenderer;
                 }
                 else
                 {
-                    page2.WatermarkRenderer = new Renderers.CompositeWatermarkRenderer(this.WatermarkRenderer, watermarkText);
+                    pageElement.WatermarkRenderer = new Renderers.CompositeWatermarkRenderer(this.WatermarkRenderer, watermarkText);
                 }
 
                 // Every fixed page takes the document page size, not the size of the individual
@@ -93,7 +93,7 @@ namespace LorneTro.Typographics.Models
                 fixedPage.Width = this.PageWidth;
                 fixedPage.Height = this.PageHeight;
 
-                fixedPage.Children.Add(page2);
+                fixedPage.Children.Add(pageElement);
 
                 var pageContent = new PageContent();
                 ((System.Windows.Markup.IAddChild)pageContent).AddChild(fixedPage);
