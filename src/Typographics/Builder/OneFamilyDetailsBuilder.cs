@@ -1071,7 +1071,7 @@ namespace LorneTro.Typographics.Builder
             this.levelNameSize = Element.Level.Name.Size;
             this.levelSize = Element.Level.Size;
             this.nameSize = Element.Name.Size;
-            var fatherOffset = (double)fatherSize + levelNameSize + levelSize;
+            var fatherOffset = fatherSize + levelNameSize + levelSize;
             var pageHeight = pageRect.Height;
             var pageWidth = pageRect.Width;
             var cellCount = Element.Rows;

@@ -83,7 +83,7 @@ namespace LorneTro.Typographics.Builder.Internal
 		/// </summary>
 		protected virtual double GetFatherCellOffset()
 		{
-			return model.Details.Father.Size + (double)model.Details.Level.Size;
+			return model.Details.Father.Size + model.Details.Level.Size;
 		}
 
 		/// <summary>
@@ -95,7 +95,7 @@ namespace LorneTro.Typographics.Builder.Internal
 			DetailsElement details = model.Details;
 			NameElement name = details.Name;
 			FatherElement father = details.Father;
-			return (double)nameSize + (double)levelNameSize + (double)fatherSize + (double)levelSize;
+			return nameSize + levelNameSize + fatherSize + levelSize;
 		}
 
 		/// <summary>
@@ -375,7 +375,7 @@ namespace LorneTro.Typographics.Builder.Internal
 			LineElement lineElement = details.Level.Name.Line;
 			// Offset to the far edge of the level-name band, which lies after the level and father
 			// bands.
-			double size = (double)levelSize + (double)fatherSize + (double)levelNameSize;
+			double size = levelSize + fatherSize + levelNameSize;
 			if (headerlines.Count == 0)
 			{
 				AddGridLineAll(page, size, isLastPage, lineElement);
@@ -606,7 +606,7 @@ namespace LorneTro.Typographics.Builder.Internal
 			int endIndex = rows - 1;
 			AddRowLines(lastPage, num, endIndex, lineElement);
 			lineElement = details.Level.Line;
-			double size = (double)details.Level.Size;
+			double size = details.Level.Size;
 			// num2 accumulates the band offsets: level, then father, then level name, then name.
 			double num2 = size;
 			if (size > 0.0 && lineElement.IsEnabled && lineElement.Thickness > 0.0)
@@ -614,7 +614,7 @@ namespace LorneTro.Typographics.Builder.Internal
 				AddGridLine(lastPage, num, endIndex, num2, lineElement);
 			}
 			lineElement = details.Father.Line;
-			size = (double)details.Father.Size;
+			size = details.Father.Size;
 			num2 += size;
 			if (size > 0.0 && lineElement.IsEnabled && lineElement.Thickness > 0.0)
 			{
@@ -628,7 +628,7 @@ namespace LorneTro.Typographics.Builder.Internal
 				AddGridLine(lastPage, num, endIndex, num2, lineElement);
 			}
 			lineElement = details.Name.Line;
-			size = (double)details.Name.Size;
+			size = details.Name.Size;
 			num2 += size;
 			if (size > 0.0 && lineElement.IsEnabled && lineElement.Thickness > 0.0)
 			{
@@ -647,7 +647,7 @@ namespace LorneTro.Typographics.Builder.Internal
 			DetailsElement details = model.Details;
 			TitleElement title = details.Title;
 			LineElement lineElement = details.Father.Line;
-			double size = (double)levelSize + (double)fatherSize;
+			double size = levelSize + fatherSize;
 			if (titles.Count == 0 || title.IsBodyAreaOnly)
 			{
 				AddGridLineAll(page, size, isEOF, lineElement);
@@ -867,14 +867,14 @@ namespace LorneTro.Typographics.Builder.Internal
 					y = bounds.Top + GetNameCellOffset() + (double)i * cellSize.Height;
 					if (IsRightToLeft)
 					{
-						double y2 = y + cellSize.Height - (double)details.Name.Size;
+						double y2 = y + cellSize.Height - details.Name.Size;
 						x = bounds.Right - cellSize.Width * (double)(cellIndex + 1);
 						lineContent.SetX1(new Point(x, y));
 						lineContent.SetX2(new Point(x, y2));
 					}
 					else
 					{
-						double y2 = y + cellSize.Height - (double)details.Name.Size;
+						double y2 = y + cellSize.Height - details.Name.Size;
 						x = bounds.Left + cellSize.Width * (double)(cellIndex + 1);
 						lineContent.SetX1(new Point(x, y));
 						lineContent.SetX2(new Point(x, y2));
@@ -883,7 +883,7 @@ namespace LorneTro.Typographics.Builder.Internal
 				else
 				{
 					x = bounds.Left + GetNameCellOffset() + (double)i * cellSize.Width;
-					double x2 = x + cellSize.Width - (double)details.Name.Size;
+					double x2 = x + cellSize.Width - details.Name.Size;
 					y = cellSize.Height * (double)(cellIndex + 1) + bounds.Top;
 					lineContent.SetX1(new Point(x, y));
 					lineContent.SetX2(new Point(x2, y));
@@ -1145,7 +1145,7 @@ namespace LorneTro.Typographics.Builder.Internal
 			Page startingPage = group.StartingPage;
 			// Only the father size is used as the offset here, unlike the band lines elsewhere,
 			// which include the level size.
-			double size = (double)father.Size;
+			double size = father.Size;
 			Point point;
 			Point point2;
 			if (!IsLandscape)
