@@ -801,15 +801,7 @@ namespace LorneTro.Typographics.Builder.Internal
 
             if (this.textRow == null)
             {
-                var row = this.NewRow();
-                if (!this.isDirectionVertical)
-                {
-                    _ = row.Width;
-                }
-                else
-                {
-                    _ = row.Height;
-                }
+                this.NewRow();
             }
             else
             {
@@ -863,7 +855,6 @@ namespace LorneTro.Typographics.Builder.Internal
 
         protected virtual IndexContent CreateIndexContent(OrderedMember member, IndexElement indexElement)
         {
-            _ = member.Options;
             bool hideFromDetails = member.HideFromDetails;
             if (indexElement.IsEnabled && !hideFromDetails)
             {

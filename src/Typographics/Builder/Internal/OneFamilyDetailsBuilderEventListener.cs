@@ -164,14 +164,6 @@ namespace LorneTro.Typographics.Builder.Internal
 			{
 				if (!IsLandscape)
 				{
-					_ = cellSize.Height;
-				}
-				else
-				{
-					_ = cellSize.Width;
-				}
-				if (!IsLandscape)
-				{
 					if (IsRightToLeft)
 					{
 						point = new Point(first.Bounds.Right, page.Top + offset);
@@ -210,7 +202,6 @@ namespace LorneTro.Typographics.Builder.Internal
 			{
 				if (!IsLandscape)
 				{
-					_ = cellSize.Height;
 					if (IsRightToLeft)
 					{
 						point = new Point(prev.Bounds.Left, page.Top + offset);
@@ -224,7 +215,6 @@ namespace LorneTro.Typographics.Builder.Internal
 				}
 				else
 				{
-					_ = cellSize.Width;
 					point = new Point(page.Left + offset, prev.Bounds.Bottom);
 					point2 = new Point(point.X, cur.Bounds.Top);
 				}
@@ -300,7 +290,6 @@ namespace LorneTro.Typographics.Builder.Internal
 			{
 				if (!IsLandscape)
 				{
-					_ = cellSize.Height;
 					if (IsRightToLeft)
 					{
 						double position = ((!isLastPage) ? page.Bounds.Left : page.Position);
@@ -316,7 +305,6 @@ namespace LorneTro.Typographics.Builder.Internal
 				}
 				else
 				{
-					_ = cellSize.Width;
 					point = new Point(page.Left + offset, last.Bounds.Bottom);
 					point2 = new Point(point.X, page.Bounds.Bottom);
 				}
