@@ -432,13 +432,12 @@ namespace LorneTro.Typographics.Renderers
                 text=indexElement.Glyph.ToString()+text;
             }
 
-            var fontElement = indexElement;
-            var textSize = TextRenderer.Measure(text, fontElement, false);
+            var textSize = TextRenderer.Measure(text, indexElement, false);
             // Centers the measured text vertically within the rect.
             PointF location = new PointF(rect.X, rect.Y+(rect.Height-(float)textSize.Height)/2);
 
-            Font font = GetFont(fontElement);
-            SolidBrush brush = new SolidBrush(ColorFrom(fontElement.Foreground));
+            Font font = GetFont(indexElement);
+            SolidBrush brush = new SolidBrush(ColorFrom(indexElement.Foreground));
             // The font and brush created here are not disposed.
             graphics.DrawString(text, font, brush, location);
             // Writes back the drawn text's actual bounds, so callers can place the next mark next

@@ -43,8 +43,7 @@ namespace LorneTro.Typographics.Renderers
         /// <returns></returns>
         public virtual GdiplusWatermarkRenderer CreateGdiplusRenderer()
         {
-            var gre = new GdiplusWatermarkRenderer(element);
-            return gre;
+            return new GdiplusWatermarkRenderer(element);
         }
 
         /// <summary>

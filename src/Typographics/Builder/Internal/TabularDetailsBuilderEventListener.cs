@@ -116,16 +116,14 @@ namespace LorneTro.Typographics.Builder.Internal
                         else
                         {
                             point1 = new Point(page.Left, page.Top + value);
-                            var num = page.Bounds.Right;
-                            point2 = new Point(num, point1.Y);
+                            point2 = new Point(page.Bounds.Right, point1.Y);
                         }
                     }
                     else
                     {
                         value += cellSize.Width * i;
                         point1 = new Point(page.Left + value, page.Top);
-                        var num = page.Bounds.Bottom;
-                        point2 = new Point(point1.X, num);
+                        point2 = new Point(point1.X, page.Bounds.Bottom);
                     }
                     lc = new LineContent().SetElement(line).SetX1(point1).SetX2(point2);
                     page.Add(lc);
@@ -164,8 +162,7 @@ namespace LorneTro.Typographics.Builder.Internal
                     {
                         value += cellSize.Width * i;
                         point1 = new Point(page.Left + value, page.Top);
-                        var num = firstRow.Bounds.Top;
-                        point2 = new Point(point1.X, num);
+                        point2 = new Point(point1.X, firstRow.Bounds.Top);
                     }
                     lc = new LineContent().SetElement(line).SetX1(point1).SetX2(point2);
                     page.Add(lc);
@@ -230,8 +227,7 @@ namespace LorneTro.Typographics.Builder.Internal
                         }
                         else
                         {
-                            var num = page.Bounds.Right;
-                            point1 = new Point(num, page.Top + value);
+                            point1 = new Point(page.Bounds.Right, page.Top + value);
                             point2 = new Point(lastRow.Bounds.Right, point1.Y);
                         }
                     }
@@ -239,8 +235,7 @@ namespace LorneTro.Typographics.Builder.Internal
                     {
                         value += cellSize.Width * i;
                         point1 = new Point(page.Left + value, lastRow.Bounds.Bottom);
-                        var num = page.Bounds.Bottom;
-                        point2 = new Point(point1.X, num);
+                        point2 = new Point(point1.X, page.Bounds.Bottom);
                     }
                     lc = new LineContent().SetElement(line).SetX1(point1).SetX2(point2);
                     page.Add(lc);
@@ -281,16 +276,14 @@ namespace LorneTro.Typographics.Builder.Internal
                         else
                         {
                             point1 = new Point(page.Left, page.Top + value);
-                            var num = page.Bounds.Right;
-                            point2 = new Point(num, point1.Y);
+                            point2 = new Point(page.Bounds.Right, point1.Y);
                         }
                     }
                     else
                     {
                         value += cellSize.Width * i;
                         point1 = new Point(page.Left + value, page.Top);
-                        var num = page.Bounds.Bottom;
-                        point2 = new Point(point1.X, num);
+                        point2 = new Point(point1.X, page.Bounds.Bottom);
                     }
                     lc = new LineContent().SetElement(line).SetX1(point1).SetX2(point2);
                     page.Add(lc);
@@ -324,8 +317,7 @@ namespace LorneTro.Typographics.Builder.Internal
                     {
                         value += cellSize.Width * i;
                         point1 = new Point(page.Left + value, page.Top);
-                        var num = firstRow.Bounds.Top;
-                        point2 = new Point(point1.X, num);
+                        point2 = new Point(point1.X, firstRow.Bounds.Top);
                     }
                     lc = new LineContent().SetElement(line).SetX1(point1).SetX2(point2);
                     page.Add(lc);
@@ -394,8 +386,7 @@ namespace LorneTro.Typographics.Builder.Internal
                     {
                         value += cellSize.Width * i;
                         point1 = new Point(page.Left + value, lastRow.Bounds.Bottom);
-                        var num = page.Bounds.Bottom;
-                        point2 = new Point(point1.X, num);
+                        point2 = new Point(point1.X, page.Bounds.Bottom);
                     }
                     lc = new LineContent().SetElement(line).SetX1(point1).SetX2(point2);
                     page.Add(lc);
@@ -440,8 +431,7 @@ namespace LorneTro.Typographics.Builder.Internal
                 else
                 {
                     point1 = new Point(GetFatherCellOffset() + page.Left, page.Top);
-                    var num = page.Bounds.Bottom;
-                    point2 = new Point(point1.X, num);
+                    point2 = new Point(point1.X, page.Bounds.Bottom);
                 }
 
                 lc = new LineContent().SetElement(line).SetX1(point1).SetX2(point2);
@@ -501,8 +491,7 @@ namespace LorneTro.Typographics.Builder.Internal
                 else
                 {
                     point1 = new Point(GetFatherCellOffset() + page.Left, page.Top);
-                    var num = firstRow.Bounds.Top;
-                    point2 = new Point(point1.X, num);
+                    point2 = new Point(point1.X, firstRow.Bounds.Top);
                 }
                 lc = new LineContent().SetElement(line).SetX1(point1).SetX2(point2);
                 page.Add(lc);
@@ -611,8 +600,7 @@ namespace LorneTro.Typographics.Builder.Internal
                 else
                 {
                     point1 = new Point(GetFatherCellOffset() + page.Left, lastRow.Bounds.Bottom);
-                    var num = page.Bounds.Bottom;
-                    point2 = new Point(point1.X, num);
+                    point2 = new Point(point1.X, page.Bounds.Bottom);
                 }
                 lc = new LineContent().SetElement(line).SetX1(point1).SetX2(point2);
                 page.Add(lc);
