@@ -239,7 +239,7 @@ namespace LorneTro.Typographics.Builder
             var options = node.Member.Options;
             // Bit 4 of the member options blanks the name. When Options is null,
             // hideInOutlineBit is null, and the name is kept.
-            var hideInOutlineBit = options == null ? null : (int?)(options.Value & 4);
+            var hideInOutlineBit = options == null ? null : (int?)(options.Value & (int)MemberOption.HideInOutline);
             if (hideInOutlineBit.GetValueOrDefault() != 0)
             {
                 text = "  ";

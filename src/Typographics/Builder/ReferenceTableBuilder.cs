@@ -239,8 +239,8 @@ namespace LorneTro.Typographics.Builder
             {
                 // Bits 4 and 2 hide the outline and details index markers; with both set the
                 // member gets no entry at all. Bit 64 appends a suffix to the name.
-                hideOutlineIndex = (options.Value & 4) != 0;
-                hideDetailsIndex = (options.Value & 2) != 0;
+                hideOutlineIndex = (options.Value & (int)MemberOption.HideInOutline) != 0;
+                hideDetailsIndex = (options.Value & (int)MemberOption.HideInDetail) != 0;
                 appendGong = (options.Value & 64) != 0;
             }
             if (hideDetailsIndex && hideOutlineIndex)

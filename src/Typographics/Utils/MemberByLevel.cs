@@ -37,8 +37,8 @@ namespace LorneTro.Typographics.Utils
 					// Bit 4 marks a member hidden from the outline; children are skipped only when
 					// bit 2 is also set, so a member hidden from the outline alone still passes
 					// its children on.
-					isHideFromOutline = (options.Value & 4) != 0;
-					if ((options.Value & 2) != 0 && isHideFromOutline)
+					isHideFromOutline = (options.Value & (int)MemberOption.HideInOutline) != 0;
+					if ((options.Value & (int)MemberOption.HideInDetail) != 0 && isHideFromOutline)
 						continue;
 				}
 				// A member is kept when the filter is null or its Execute returns true, as in

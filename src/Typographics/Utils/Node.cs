@@ -32,12 +32,12 @@ namespace LorneTro.Typographics.Utils
 		/// <summary>
 		/// 成员从世系图中隐去
 		/// </summary>
-		public virtual bool HideFromOutline => member.Options.HasValue ? (member.Options.Value & 4) != 0 : false;
+		public virtual bool HideFromOutline => member.Options.HasValue ? (member.Options.Value & (int)LorneTro.Models.MemberOption.HideInOutline) != 0 : false;
 
 		/// <summary>
 		/// 成员从生平字传中隐去
 		/// </summary>
-		public virtual bool HideFromDetails => member.Options.HasValue ? (member.Options.Value & 2) != 0 : false;
+		public virtual bool HideFromDetails => member.Options.HasValue ? (member.Options.Value & (int)LorneTro.Models.MemberOption.HideInDetail) != 0 : false;
 
 		/// <summary>
 		/// 该属性返回该节点装饰的真正的成员对象

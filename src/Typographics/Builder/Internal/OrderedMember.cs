@@ -27,7 +27,7 @@ namespace LorneTro.Typographics.Builder.Internal
                 // Bit value 2 of Options marks the member hidden from details; null Options means
                 // shown.
                 return Options.HasValue
-                    ? (Options.Value & 2) != 0
+                    ? (Options.Value & (int)MemberOption.HideInDetail) != 0
                     : false;
             }
         }
