@@ -30,7 +30,7 @@ public class InnerBoxElement : BoxElement
 	{
 		// The fallback 1 equals DefaultMargin, so a file without Margin reads back the same value
 		// as a new instance.
-		this.margin = element.GetDouble("Margin", 1d);
+		this.margin = element.GetDouble("Margin", DefaultMargin);
 		base.ReadXml(element);
 	}
 
