@@ -341,18 +341,7 @@ namespace LorneTro.Data
             father.ParentId = child.ParentId;
             father.Ordinal = child.Ordinal;
             father.Level = child.Level;
-            child.Level++;
-            var pending = new Queue<int>();
-            pending.Enqueue(id);
-            while (pending.Count > 0)
-            {
-                int currentId = pending.Dequeue();
-                foreach (var descendant in this.context.Members.Where(x => x.ParentId == currentId).ToList())
-                {
-                    descendant.Level++;
-                    pending.Enqueue(descendant.Id);
-                }
-            }
+            MoveDown(child);
             child.Ordinal = 1;
             child.Parent = father;
             this.context.Members.Add(father);
@@ -411,6 +400,15 @@ namespace LorneTro.Data
             foreach (var child in GetChildren(member.Id))
             {
                 MoveUp(child);
+            }
+        }
+
+        void MoveDown(Member member)
+        {
+            member.Level++;
+            foreach (var child in GetChildren(member.Id))
+            {
+                MoveDown(child);
             }
         }
 

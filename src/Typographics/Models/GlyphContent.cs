@@ -144,8 +144,8 @@ namespace LorneTro.Typographics.Models
 
         /// <summary>
         /// This returns the distance from the top of the line box to the top of the glyph outline,
-        /// or 0 when the glyph typeface or the glyph is not found. It also leaves a brush set on the shared
-        /// FormattedText.
+        /// or 0 when the glyph typeface or the glyph is not found. It also leaves a brush set on
+        /// the shared FormattedText.
         /// </summary>
         public virtual double GetOffset()
         {

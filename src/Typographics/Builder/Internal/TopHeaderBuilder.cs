@@ -127,29 +127,20 @@ namespace LorneTro.Typographics.Builder.Internal
                     var z = thickness / 2;
                     rect2.Inflate(-z, -z);
                     var fillColorColor = content2.Background;
+                    var borderContent = new RectContent()
+                        .SetBounds(rect2)
+                        .SetStroke(border.Color)
+                        .SetThickness(thickness)
+                        .SetDashStyle(border.DashStyle)
+                        ;
                     // A bordered column is filled only when it also has a background; otherwise
                     // only its border is drawn.
                     if (content2.HasBackground && fillColorColor != null)
                     {
-                        content = new RectContent()
-                            .SetBounds(rect2)
-                            .SetStroke(border.Color)
-                            .SetThickness(thickness)
-                            .SetDashStyle(border.DashStyle)
-                            .SetBackground(fillColorColor)
-                            ;
-                        contents.Add(content);
+                        borderContent.SetBackground(fillColorColor);
                     }
-                    else
-                    {
-                        content = new RectContent()
-                            .SetBounds(rect2)
-                            .SetStroke(border.Color)
-                            .SetThickness(thickness)
-                            .SetDashStyle(border.DashStyle)
-                            ;
-                        contents.Add(content);
-                    }
+                    content = borderContent;
+                    contents.Add(content);
                 }
                 else if (content2.HasBackground)
                 {
