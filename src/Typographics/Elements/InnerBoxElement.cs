@@ -28,8 +28,8 @@ public class InnerBoxElement : BoxElement
 
 	public override void ReadXml(XElement element)
 	{
-		// The fallback 1 equals DefaultMargin, so a file without Margin reads back the same value
-		// as a new instance.
+		// The fallback is DefaultMargin, so a file without Margin reads back the same value as a
+		// new instance.
 		this.margin = element.GetDouble("Margin", DefaultMargin);
 		base.ReadXml(element);
 	}
