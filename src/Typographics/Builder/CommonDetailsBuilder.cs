@@ -202,7 +202,7 @@ namespace LorneTro.Typographics.Builder
             else
             {
                 // 1.3 未断页，需要新建页。
-                lastPage = this.AppendPage();
+                lastPage = this.AppendPage(true);
                 // On a fresh page the level header goes in first, and the group starts at the
                 // column that header leaves as last.
                 this.AddLevels(lastPage, group);
@@ -388,16 +388,18 @@ namespace LorneTro.Typographics.Builder
                     this.BuildLineContent(lastPage, xIndex, yIndex, cellSize, nameOffset, nameElem.Line);
                 }
 
-                // On the final page the cell-line switch is not checked before drawing row lines.
-                if (cellElem.Mode == TabularCellMode.PerRow || cellElem.Mode == TabularCellMode.Per2Row)
+                if (lineElem.IsEnabled && lineElem.Thickness > 0)
                 {
-                    this.AddRowLineRange(lastPage, xIndex, yIndex, cellSize);
-                }
-                else
-                {
-                    foreach (var x in lastPage.TaggedRows.Where(x => x.Type == RowType.EndingOfMember).ToList())
+                    if (cellElem.Mode == TabularCellMode.PerRow || cellElem.Mode == TabularCellMode.Per2Row)
                     {
-                        this.AddRowLine(lastPage, x.Index, cellSize);
+                        this.AddRowLineRange(lastPage, xIndex, yIndex, cellSize);
+                    }
+                    else
+                    {
+                        foreach (var x in lastPage.TaggedRows.Where(x => x.Type == RowType.EndingOfMember).ToList())
+                        {
+                            this.AddRowLine(lastPage, x.Index, cellSize);
+                        }
                     }
                 }
 
@@ -614,13 +616,13 @@ namespace LorneTro.Typographics.Builder
             var fatherElem = this.Context.Model.Details.Father;
             var hanging = this.Context.Model.IsLeftOpen;
 
-            if (hanging)
+            if (!this.IsLandscape)
             {
                 double x1 = 0, x2 = 0, y = page.Top + offset;
-                // The horizontal band line runs leftward from the right edge. With right 800,
-                // width 40, start 0 and end 4 it runs from 800 to 600.
-                x1 = page.Bounds.Right - startIndex * cellSize.Width;
-                x2 = page.Bounds.Right - (endIndex + 1) * cellSize.Width;
+                // The horizontal band line runs leftward from the right edge when hanging. With
+                // right 800, width 40, start 0 and end 4 it runs from 800 to 600.
+                x1 = hanging ? page.Bounds.Right - startIndex * cellSize.Width : page.Left + startIndex * cellSize.Width;
+                x2 = hanging ? page.Bounds.Right - (endIndex + 1) * cellSize.Width : page.Left + (endIndex + 1) * cellSize.Width;
 
                 var content = new LineContent().SetX1(new Point(x1, y))
                     .SetX2(new Point(x2, y))
@@ -1555,14 +1557,15 @@ namespace LorneTro.Typographics.Builder
                 size -= fatherElem.Line.Thickness / 2;
             }
 
+            // The father band sits below the level band.
             Rect nameRect;
             if (!this.IsLandscape)
             {
-                nameRect = new Rect(cellRect.X, page.Top, cellRect.Width, size);
+                nameRect = new Rect(cellRect.X, page.Top + this.levelSize, cellRect.Width, size);
             }
             else
             {
-                nameRect = new Rect(page.Left, cellRect.Top, size, cellRect.Height);
+                nameRect = new Rect(page.Left + this.levelSize, cellRect.Top, size, cellRect.Height);
             }
 
             // 横排默认文字垂直。
@@ -1588,7 +1591,7 @@ namespace LorneTro.Typographics.Builder
             // Right to left applies only in portrait, where columns run across the page.
             var rightToLeft = !this.IsLandscape && this.IsRightToLeft;
 
-            new MultilineTextContentBuilder()
+            var fatherContent = new MultilineTextContentBuilder()
                 .SetAlignment(alignment)
                 .SetLineAlignment(fatherElem.LineAlignment)
                 .SetFont(fatherElem.Font)
@@ -1597,6 +1600,7 @@ namespace LorneTro.Typographics.Builder
                 .SetText(fatherName)
                 .SetBounds(nameRect)
                 .Build();
+            page.Add(fatherContent);
         }
 
         protected virtual AnchorableIndexContent CreateFatherIndex(MultilineTextContent fatherContent, int pageNumber)

@@ -158,7 +158,7 @@ namespace LorneTro.Typographics.Builder
             else
             {
 
-                lastPage = this.AppendPage(false);
+                lastPage = this.AppendPage(true);
                 this.AddLevels(lastPage, group);
                 cellIndex = lastPage.LastCellIndex;
                 if( cellIndex < 0 ) cellIndex = 0;
@@ -305,16 +305,19 @@ namespace LorneTro.Typographics.Builder
                 }
 
 
-                if (cellElement.Mode == TabularCellMode.PerRow || cellElement.Mode == TabularCellMode.Per2Row)//单代人只显示世代行
+                if (lineElement.IsEnabled && lineElement.Thickness > 0)
                 {
-                    this.AddRowLineRange(lastPage, startIndex, endIndex, cellSize);
-                }
-                else
-                {
-                    var list = lastPage.TaggedRows.Where(x => x.Type == RowType.EndingOfMember).ToList();
-                    foreach (var item in list)
+                    if (cellElement.Mode == TabularCellMode.PerRow || cellElement.Mode == TabularCellMode.Per2Row)//单代人只显示世代行
                     {
-                        AddRowLine(lastPage, item.Index, CellSize);
+                        this.AddRowLineRange(lastPage, startIndex, endIndex, cellSize);
+                    }
+                    else
+                    {
+                        var list = lastPage.TaggedRows.Where(x => x.Type == RowType.EndingOfMember).ToList();
+                        foreach (var item in list)
+                        {
+                            AddRowLine(lastPage, item.Index, CellSize);
+                        }
                     }
                 }
 
@@ -478,22 +481,22 @@ namespace LorneTro.Typographics.Builder
             var father = Context.Model.Details.Father;
            
             bool leftOpen = this.Context.Model.IsLeftOpen;
-            if (leftOpen)//左开
+            if (!IsLandscape)
             {
                 double y = page.Top + offset;
                 double x = 0, x2 = 0;
-                // On a left-opening page the rule runs horizontally at the zone depth, across rows
-                // startIndex to endIndex counted from the right. Example: right 800, width 40,
-                // rows 2 to 5 give a rule from x 720 to x 560.
-                x = page.Bounds.Right - startIndex * cellSize.Width;
-                x2 = page.Bounds.Right - (endIndex + 1) * cellSize.Width;
+                // On a portrait page the rule runs horizontally at the zone depth, across rows
+                // startIndex to endIndex, counted from the right when left-opening. Example: right
+                // 800, width 40, rows 2 to 5 give a rule from x 720 to x 560.
+                x = leftOpen ? page.Bounds.Right - startIndex * cellSize.Width : page.Left + startIndex * cellSize.Width;
+                x2 = leftOpen ? page.Bounds.Right - (endIndex + 1) * cellSize.Width : page.Left + (endIndex + 1) * cellSize.Width;
                 var content = new LineContent().SetX1( new Point( x, y ) ).SetX2( new Point( x2, y ) ).SetElement( lineElement );//添加世代的底横线
                 page.Add(content);
             }
             else
             {
-                // Elsewhere the rule is vertical at the zone's x, and its y range is cells times
-                // the cell height.
+                // On a landscape page the rule is vertical at the zone's x, and its y range is
+                // cells times the cell height.
                 if (startIndex < 0) startIndex = 0;//备用
                 double x = page.Left + offset;
                 double y = page.Bounds.Top + startIndex * cellSize.Height;

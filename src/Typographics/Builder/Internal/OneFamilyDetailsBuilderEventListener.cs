@@ -1131,9 +1131,8 @@ namespace LorneTro.Typographics.Builder.Internal
 			FatherElement father = details.Father;
 			bool isEnd = false;
 			Page startingPage = group.StartingPage;
-			// Only the father size is used as the offset here, unlike the band lines elsewhere,
-			// which include the level size.
-			double size = father.Size;
+			// The father band's edge lies below the level band.
+			double size = level.Size + father.Size;
 			Point point;
 			Point point2;
 			if (!IsLandscape)
