@@ -36,13 +36,7 @@ namespace LorneTro.Typographics.Builder
             {
                 if (this.indent > 0)
                 {
-                    // The indent field is overwritten with the scaled value, so calling Build
-                    // again on the same builder scales it a second time. lineSpacing below is
-                    // overwritten the same way.
-                    this.indent = this.indent * this.font.FontSize * face.FontFamily.LineSpacing;
-
-
-                    y += this.indent;
+                    y += this.indent * this.font.FontSize * face.FontFamily.LineSpacing;
                 }
 
                 switch (this.lineAlignment)
@@ -58,8 +52,7 @@ namespace LorneTro.Typographics.Builder
                         // inside edge.
                         if (this.lineSpacing > 1)
                         {
-                            this.lineSpacing *= this.font.FontSize;
-                            margin = (this.lineSpacing - textMetrics.Width) / 2.0;
+                            margin = (this.lineSpacing * this.font.FontSize - textMetrics.Width) / 2.0;
                             if (this.isRightToLeft)
                             {
                                 x -= margin;
@@ -80,8 +73,7 @@ namespace LorneTro.Typographics.Builder
                     case ContentAlignment.Far:
                         if (this.lineSpacing > 1)
                         {
-                            this.lineSpacing *= this.font.FontSize;
-                            margin = (this.lineSpacing - textMetrics.Width) / 2.0;
+                            margin = (this.lineSpacing * this.font.FontSize - textMetrics.Width) / 2.0;
                         }
                         if (this.isRightToLeft)
                         {
@@ -97,8 +89,7 @@ namespace LorneTro.Typographics.Builder
                 // For horizontal text the indent is in em units, with no line-spacing factor.
                 if (this.indent > 0)
                 {
-                    this.indent *= this.font.FontSize;
-                    x += this.indent;
+                    x += this.indent * this.font.FontSize;
                 }
 
 
@@ -110,8 +101,7 @@ namespace LorneTro.Typographics.Builder
                         {
                             // Horizontal line spacing also takes the family's LineSpacing factor,
                             // unlike the vertical branch.
-                            this.lineSpacing = this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize;
-                            y += (this.lineSpacing - textMetrics.Height) / 2.0;
+                            y += (this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize - textMetrics.Height) / 2.0;
                         }
                         break;
 
@@ -124,8 +114,7 @@ namespace LorneTro.Typographics.Builder
                         y = this.bounds.Bottom - textMetrics.Height;
                         if (this.lineSpacing > 1)
                         {
-                            this.lineSpacing = this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize;
-                            y -= (this.lineSpacing - textMetrics.Height) / 2.0;
+                            y -= (this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize - textMetrics.Height) / 2.0;
                         }
                         break;
 

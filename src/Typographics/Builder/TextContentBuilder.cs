@@ -101,8 +101,7 @@ namespace LorneTro.Typographics.Builder
                     case ContentAlignment.Near:
                         if (this.indent > 0)
                         {
-                            this.indent = this.indent * this.font.FontSize * face.FontFamily.LineSpacing;
-                            y += this.indent;
+                            y += this.indent * this.font.FontSize * face.FontFamily.LineSpacing;
                         }
 
                         break;
@@ -120,8 +119,7 @@ namespace LorneTro.Typographics.Builder
                         {
                             // Vertical indent unit is one line: font size times the family's
                             // LineSpacing.
-                            this.indent = this.indent * this.font.FontSize * face.FontFamily.LineSpacing;                            
-                            y -= this.indent;
+                            y -= this.indent * this.font.FontSize * face.FontFamily.LineSpacing;
                         }
                         break;
 
@@ -138,8 +136,7 @@ namespace LorneTro.Typographics.Builder
                         }
                         if (this.lineSpacing > 1)
                         {
-                            this.lineSpacing *= this.font.FontSize;
-                            margin = (this.lineSpacing - textMetrics.Width) / 2.0;
+                            margin = (this.lineSpacing * this.font.FontSize - textMetrics.Width) / 2.0;
                             if (this.isRightToLeft)
                             {
                                 x -= margin;
@@ -161,8 +158,7 @@ namespace LorneTro.Typographics.Builder
                         // the text inward from the far edge.
                         if (this.lineSpacing > 1)
                         {
-                            this.lineSpacing *= this.font.FontSize;
-                            margin = (this.lineSpacing - textMetrics.Width) / 2.0;
+                            margin = (this.lineSpacing * this.font.FontSize - textMetrics.Width) / 2.0;
                         }
                         if (this.isRightToLeft)
                         {
@@ -182,8 +178,7 @@ namespace LorneTro.Typographics.Builder
                         if (this.indent > 0)
                         {
                             // Horizontal indent unit is the font size.
-                            this.indent *= this.font.FontSize;
-                            x += this.indent;
+                            x += this.indent * this.font.FontSize;
                         }
 
                         break;
@@ -197,8 +192,7 @@ namespace LorneTro.Typographics.Builder
                         x = this.bounds.Right - textMetrics.Width;
                         if (this.indent > 0)
                         {
-                            this.indent *= this.font.FontSize;
-                            x -= this.indent;
+                            x -= this.indent * this.font.FontSize;
                         }
 
                         break;
@@ -212,8 +206,7 @@ namespace LorneTro.Typographics.Builder
                     case ContentAlignment.Near:
                         if (this.lineSpacing > 1)
                         {
-                            this.lineSpacing = this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize;
-                            y += (this.lineSpacing - textMetrics.Height) / 2.0;
+                            y += (this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize - textMetrics.Height) / 2.0;
                         }
                         break;
 
@@ -226,8 +219,7 @@ namespace LorneTro.Typographics.Builder
                         y = this.bounds.Bottom - textMetrics.Height;
                         if (this.lineSpacing > 1)
                         {
-                            this.lineSpacing = this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize;
-                            y -= (this.lineSpacing - textMetrics.Height) / 2.0;
+                            y -= (this.lineSpacing * face.FontFamily.LineSpacing * this.font.FontSize - textMetrics.Height) / 2.0;
                         }
                         break;
 

@@ -97,9 +97,8 @@ namespace LorneTro.Typographics.Models
         /// <param name="yOffset"></param>
         public override void Offset(double xOffset, double yOffset)
         {
-            // This only works if Location is a field or a class-typed property; Point is a struct,
-            // so offsetting a struct copy returned by a property would be lost.
-            this.Location.Offset(xOffset, yOffset);
+            // Location returns a copy of the Point struct, so the base moves the stored field.
+            base.Offset(xOffset, yOffset);
         }
 
         /// <summary>
