@@ -75,6 +75,10 @@ namespace LorneTro.ViewModels
         /// 微信支付二维码
         /// </summary>
         private static QrcodeResult wechatCode;
+        /// <summary>
+        /// 二维码的付款金额
+        /// </summary>
+        private static float codeAmount;
         //轮询线程=============
         private bool isRunning = false;
         private Thread thread;
@@ -217,19 +221,23 @@ namespace LorneTro.ViewModels
 
         /// <summary>
         /// Any running poll is stopped first so that an order for the old method or amount cannot
-        /// complete this dialog. Switching to Balance clears the shared cached codes, so the next
-        /// QR request fetches a new one.
+        /// complete this dialog. Switching to Balance, or to another amount, clears the shared
+        /// cached codes, so the next QR request fetches a new one.
         /// </summary>
         private void UpdatePaymentUI()
         {
             StopPollThread();
+            if (codeAmount != amount)
+            {
+                wechatCode = null;
+                alipayCode = null;
+                codeAmount = amount;
+            }
             switch (method)
             {
                 case PaymentMethod.Balance:
                     Balance = service.GetBalance();
-                    // These caches are static and shared by every dialog instance. If a cached
-                    // code is not cleared, a later dialog reuses it even when the amount has
-                    // changed.
+                    // These caches are static and shared by every dialog instance.
                     wechatCode = null;
                     alipayCode = null;
                     QrcodeUrl = null;
@@ -428,8 +436,7 @@ namespace LorneTro.ViewModels
 
         private void DoWechat(object args)
         {
-            // A cached code is reused, even if it was created for a different amount, unless
-            // UpdatePaymentUI or CompletePay has cleared it.
+            // A cached code is reused until UpdatePaymentUI or CompletePay clears it.
             if (wechatCode == null)
             {
                 wechatCode = service.GetWechatQrcode(amount);
