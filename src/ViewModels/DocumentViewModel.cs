@@ -38,12 +38,9 @@ namespace LorneTro.ViewModels
         /// </summary>
         protected virtual FixedDocumentSequence LoadXps(string fileName)
         {
-            // The package is disposed before the caller uses the returned sequence, so the
-            // returned pages come from a closed package.
-            using (var xpsDocument = new XpsDocument(fileName, FileAccess.Read))
-            {
-                return xpsDocument.GetFixedDocumentSequence();
-            }
+            // The package stays open, since the returned pages are read from it as they are used.
+            var xpsDocument = new XpsDocument(fileName, FileAccess.Read);
+            return xpsDocument.GetFixedDocumentSequence();
         }
 
         /// <summary>

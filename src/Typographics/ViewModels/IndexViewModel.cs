@@ -184,11 +184,18 @@ namespace LorneTro.Typographics.ViewModels
 
             if (dialog.ShowDialog(controller.Window).GetValueOrDefault())
             {
-                using (var stream = File.Create(dialog.FileName))
+                try
                 {
-                    editingItem.Model.Save(stream);
+                    using (var stream = File.Create(dialog.FileName))
+                    {
+                        editingItem.Model.Save(stream);
+                    }
+                    controller.Information("版式导出成功");
                 }
-                controller.Information("版式导出成功");
+                catch (Exception e)
+                {
+                    controller.Error("导出版式出现异常", e);
+                }
             }
         }
 
